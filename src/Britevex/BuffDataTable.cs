@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Britevex
+{
+    public class BuffDataTable : GameDataTable<BuffData>
+    {
+        protected override void OnLoad()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Britevex
+{
+    public class IfNewFarmlandDialogRootItem : MonoBehaviour
+    {
+        public int FarmlandId { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Declares the Play Games call that loads player stats through a GoogleApiClient and returns a
+ * PendingResult.
+ */
+using Com.Google.Android.Gms.Common.Api;
+
+namespace Com.Google.Android.Gms.Games.Stats {
+
+	public interface Stats
+	{
+		PendingResult<Stats_LoadPlayerStatsResultObject> loadPlayerStats(GoogleApiClient arg_GoogleApiClient_1, bool arg_bool_2);
+	}
+}

@@ -1,0 +1,13 @@
+/*
+ * Result of loading player stats, giving the PlayerStats along with the inherited Status.
+ */
+using Com.Google.Android.Gms.Common.Api;
+
+namespace Com.Google.Android.Gms.Games.Stats {
+
+	public interface Stats_LoadPlayerStatsResult : Result
+	{
+		PlayerStats getPlayerStats();
+	}
+    
+}

@@ -1,0 +1,6 @@
+/*
+ * Callback that is told, through a single bool, whether the Unity view is shown.
+ */
+namespace Facebook.Unity {
+    public delegate void HideUnityDelegate(bool isUnityShown);
+}
