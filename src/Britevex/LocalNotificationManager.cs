@@ -91,18 +91,35 @@ namespace Britevex
     {
         public static void SendNotification(long delay, string title, string message, int badgeCount, bool isSilent = false)
         {
+            var notification = new UnityEngine.iOS.LocalNotification();
+            notification.fireDate = DateTime.Now.AddSeconds(delay);
+            notification.alertTitle = title;
+            notification.alertBody = message;
+            notification.applicationIconBadgeNumber = badgeCount;
+            if (!isSilent)
+            {
+                notification.soundName = UnityEngine.iOS.LocalNotification.defaultSoundName;
+            }
+            UnityEngine.iOS.NotificationServices.ScheduleLocalNotification(notification);
         }
 
         public static void CancelAllNotification()
         {
+            UnityEngine.iOS.NotificationServices.CancelAllLocalNotifications();
         }
 
         public static void ClearAllNotification()
         {
+            UnityEngine.iOS.NotificationServices.ClearLocalNotifications();
         }
 
         public static void ClearBadgeCount()
         {
+            // iOS has no direct call for the badge: a silent notification shown now with a badge
+            // number of -1 clears it.
+            var notification = new UnityEngine.iOS.LocalNotification();
+            notification.applicationIconBadgeNumber = -1;
+            UnityEngine.iOS.NotificationServices.PresentLocalNotificationNow(notification);
         }
     }
 

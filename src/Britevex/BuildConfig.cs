@@ -1,0 +1,37 @@
+/*
+ * Build flags that G forwards. The platform flags follow Application.platform; the others are those
+ * of a release build (not local, not debug), so release-only paths such as the forced-update check
+ * run.
+ */
+using UnityEngine;
+
+namespace Britevex
+{
+    public static class BuildConfig
+    {
+        public static bool IsAndroid
+        {
+            get { return Application.platform == RuntimePlatform.Android; }
+        }
+
+        public static bool IsIOS
+        {
+            get { return Application.platform == RuntimePlatform.IPhonePlayer; }
+        }
+
+        public static bool IsWindows
+        {
+            get { return Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor; }
+        }
+
+        public static bool IsEditor
+        {
+            get { return Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor; }
+        }
+
+        public const bool IsLocal = false;
+        public const bool IsRelease = true;
+        public const bool IsDebug = false;
+        public const bool IsAppSolid = false;
+    }
+}
