@@ -1,16 +1,21 @@
 /*
  * Turns game events into ActLog records. Each public method picks a fixed numeric Code, packs its
  * arguments into the generic slots I0, I1, Si0, Ti0, Ti1, S0 and S1, and passes the record to
- * AddLog. AddLog, Start, PengingLogAllSave and SaveLog have empty bodies, and the sending
- * coroutines yield once and end, so as shown the records are built and then dropped.
+ * AddLog, which stamps it and queues it. SendLogProcess sends the queue in batches of at most
+ * MaxSendLogCount to G.ActLogServerUrl; a batch that fails, and every queued log when the app
+ * goes to the background (PengingLogAllSave), is saved as a file under SaveLogRootDirectoryName
+ * and sent again later by SendSaveLog.
  * CreateActLogRequest builds a batch header, and CalcActLogHash computes a lowercase MD5 hex
  * digest for an ActLogRequest.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Common.Logging;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Britevex
@@ -19,6 +24,10 @@ namespace Britevex
     {
         private const int MaxSendLogCount = 16;
         public const string SaveLogRootDirectoryName = "Logs";
+        private const double SendIntervalSecond = 10;
+        private const double RetryIntervalSecond = 60;
+
+        private ILog logger;
 
         private string pendingLogSaveFolderName;
         private bool isEmptySaveLog;
@@ -43,38 +52,139 @@ namespace Britevex
 
         private void Start()
         {
+            // Logs at Debug level only: ActLogger turns Info and above back into act logs.
+            logger = new LogSource("ActLogManager");
+            pendingLogSaveFolderName = Path.Combine(Application.persistentDataPath, SaveLogRootDirectoryName);
+            isEmptySaveLog = !Directory.Exists(pendingLogSaveFolderName) ||
+                             Directory.GetFiles(pendingLogSaveFolderName).Length == 0;
+            StartCoroutine(SendLogProcess());
         }
 
+        /// <summary>
+        /// Saves every queued log, in batches with their hash, for SendSaveLog to send later.
+        /// </summary>
         public void PengingLogAllSave()
         {
+            while (pendingLogs.Count > 0)
+            {
+                SaveLog(GameDataJsonSerializer.Serialize(TakePendingLogs(), Formatting.None));
+            }
         }
 
+        /// <summary>
+        /// Rid is drawn from 0 to int.MaxValue - 1, so CalcActLogHash's key index never goes negative.
+        /// </summary>
         private void AddLog(ActLog log)
         {
+            log.Rid = randomGen.Next(int.MaxValue);
+            log.T = DateTime.UtcNow;
+            log.Dev = (byte) (G.IsRelease ? 0 : 1);
+            log.Offline = (byte) (Application.internetReachability == NetworkReachability.NotReachable ? 1 : 0);
+            pendingLogs.Add(log);
         }
 
+        /// <summary>
+        /// Sends the queue once it holds a full batch or SendIntervalSecond has passed, and the
+        /// saved batches when the queue is empty; after a failure it waits RetryIntervalSecond.
+        /// </summary>
         private IEnumerator SendLogProcess()
         {
-            yield return null;
+            while (true)
+            {
+                yield return new WaitForSeconds(1f);
+
+                var now = DateTime.UtcNow;
+                if (Application.internetReachability == NetworkReachability.NotReachable ||
+                    (now - lastFailTime).TotalSeconds < RetryIntervalSecond)
+                {
+                    continue;
+                }
+
+                if (pendingLogs.Count >= MaxSendLogCount ||
+                    (pendingLogs.Count > 0 && (now - lastSentTime).TotalSeconds >= SendIntervalSecond))
+                {
+                    yield return StartCoroutine(SendPendingLog());
+                }
+                else if (!isEmptySaveLog && (now - lastSaveLogSentTime).TotalSeconds >= 1)
+                {
+                    yield return StartCoroutine(SendSaveLog());
+                }
+            }
         }
 
         private IEnumerator SendLogToServer(ActLogRequest actLogRequest, Action<bool> resultCallback, string callFunc)
         {
-            yield return null;
+            var data = Encoding.UTF8.GetBytes(GameDataJsonSerializer.Serialize(actLogRequest, Formatting.None));
+            var headers = new Dictionary<string, string> { { "Content-Type", "application/json" } };
+
+            var www = new WWW(G.ActLogServerUrl, data, headers);
+            yield return www;
+
+            var isSuccess = string.IsNullOrEmpty(www.error);
+            if (!isSuccess)
+            {
+                lastFailTime = DateTime.UtcNow;
+                logger.DebugFormat("{0} failed: {1}", callFunc, www.error);
+            }
+            resultCallback(isSuccess);
         }
 
         private IEnumerator SendPendingLog()
         {
-            yield return null;
+            var req = TakePendingLogs();
+            lastSentTime = DateTime.UtcNow;
+            yield return StartCoroutine(SendLogToServer(req, isSuccess =>
+            {
+                if (!isSuccess)
+                {
+                    SaveLog(GameDataJsonSerializer.Serialize(req, Formatting.None));
+                }
+            }, "SendPendingLog"));
         }
 
+        /// <summary>
+        /// Sends the oldest saved batch as it was saved, and deletes its file once it got through.
+        /// </summary>
         private IEnumerator SendSaveLog()
         {
-            yield return null;
+            lastSaveLogSentTime = DateTime.UtcNow;
+            var files = Directory.Exists(pendingLogSaveFolderName) ? Directory.GetFiles(pendingLogSaveFolderName) : new string[0];
+            if (files.Length == 0)
+            {
+                isEmptySaveLog = true;
+                yield break;
+            }
+
+            Array.Sort(files);
+            var req = GameDataJsonSerializer.Deserialize<ActLogRequest>(File.ReadAllText(files[0]));
+            yield return StartCoroutine(SendLogToServer(req, isSuccess =>
+            {
+                if (isSuccess)
+                {
+                    File.Delete(files[0]);
+                }
+            }, "SendSaveLog"));
         }
 
         private void SaveLog(string logText)
         {
+            Directory.CreateDirectory(pendingLogSaveFolderName);
+            File.WriteAllText(Path.Combine(pendingLogSaveFolderName,
+                string.Format("{0:D19}_{1}.json", DateTime.UtcNow.Ticks, randomGen.Next())), logText);
+            isEmptySaveLog = false;
+        }
+
+        /// <summary>
+        /// Moves up to MaxSendLogCount queued logs into a new request and signs it.
+        /// </summary>
+        private ActLogRequest TakePendingLogs()
+        {
+            var count = Math.Min(MaxSendLogCount, pendingLogs.Count);
+            var req = CreateActLogRequest();
+            req.Logs.AddRange(pendingLogs.GetRange(0, count));
+            pendingLogs.RemoveRange(0, count);
+            req.H = CalcActLogHash(req);
+            return req;
         }
 
         private ActLogRequest CreateActLogRequest()

@@ -64,6 +64,8 @@ namespace Britevex {
         public static string GooglePlay_PushServiceApiKey = "YOUR_PUSH_SERVICE_API_KEY";
 
         public static string RankingServerUrl = "http://ranking.example";
+        public static string VersionInfoUrl = "http://version.example/api/version";
+        public static string ActLogServerUrl = "http://actlog.example/api/actlog";
         #endregion
 
 		#region Billing
