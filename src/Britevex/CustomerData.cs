@@ -8,6 +8,7 @@ namespace Britevex
     {
         public enum T
         {
+            None = -1,
             Regular,
             GoodEvent,
             BadEvent,

@@ -44,7 +44,7 @@ namespace Britevex
                         this.closeButton.interactable = false;
                         this.applyButton.interactable = false;
 
-                        G.MainContext.SetLanguage(language, restart: true, reload: false);
+                        G.MainContext.SetLanguage(language, isSave: true, isNotify: false);
                         GameObject.Find("GameSceneObject").GetComponent<GameSceneObject>().GoPatchScene();
                     }
                     else

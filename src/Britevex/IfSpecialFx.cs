@@ -57,7 +57,7 @@ namespace Britevex
 
 			switch (geScore.FxType)
 			{
-				case Constants.FxType.Jackpot:
+				case SpecialFxType.Jackpot:
 					PlayJackpotFx(geScore.Duration);
 
 					G.SoundManager.Play("jackpot");

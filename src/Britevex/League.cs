@@ -7,6 +7,7 @@ namespace Britevex
     {
         public enum T
         {
+            Invalid = -1,
             Newbie,
             Rookie,
             Millionaire,

@@ -63,5 +63,35 @@ namespace Britevex
         public static decimal E_26 = new decimal(1000000000000000000) * 100000000;
         public static decimal E_27 = new decimal(1000000000000000000) * 1000000000;
         public static decimal E_28 = new decimal(1000000000000000000) * 10000000000;
+
+        public const int M_1 = 1;
+        public const int M_2 = 2;
+        public const int M_5 = 5;
+        public const int M_6 = 6;
+        public const int M_9 = 9;
+        public const int M_10 = 10;
+        public const int M_12 = 12;
+        public const int M_15 = 15;
+        public const int M_18 = 18;
+        public const int M_20 = 20;
+        public const int M_21 = 21;
+        public const int M_24 = 24;
+        public const int M_27 = 27;
+        public const int M_30 = 30;
+        public const int M_60 = 60;
+        public const int M_99 = 99;
+        public const int M_100 = 100;
+        public const int M_1000 = 1000;
+        public const int M_10000 = 10000;
+        public const int M_1000000 = 1000000;
+        public const int M_1000000000 = 1000000000;
+        public const long M_1000000000000 = 1000000000000;
+        public const long M_1000000000000000 = 1000000000000000;
+        public const long M_1000000000000000000 = 1000000000000000000;
+
+        public const float M_1_F = 1f;
+        public const float M_60_F = 60f;
+        public const float M_0_5_F = 0.5f;
+        public const float M_0_3_F = 0.3f;
     }
 }

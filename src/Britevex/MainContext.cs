@@ -133,7 +133,7 @@ namespace Britevex
 
         public float SellMagnification
         {
-            get { return buff.IsActive && buff.Data.Type == BuffType.Sell ? buff.Data.F0 : 1f; }
+            get { return buff.IsActive && buff.Data.Type == BuffType.SellVariation ? buff.Data.F0 : 1f; }
         }
 
         public float RegularCustomerAppearRate
@@ -524,6 +524,16 @@ namespace Britevex
         /// </summary>
         public void TryShowLeaguePromotionDialog()
         {
+            League.T league = GetLeauge();
+            if (GetLeaguePromotionRewardState(league) != LeaguePromotionRewardState.None ||
+                GameCalculator.CalcLeaguePromotionRewardGemCount(league) <= 0)
+            {
+                return;
+            }
+
+            // 新しく到達したリーグの報酬を受け取り可能にして、昇格ダイアログを表示する
+            leaguePromotionRewardStateTable[league] = LeaguePromotionRewardState.Rewardable;
+            G.UiManager.ShowModalPrefabByName("LeaguePromotionDialog", UiManager.ModalOption.BlackCurtain);
         }
 
         /// <summary>
@@ -1357,7 +1367,7 @@ namespace Britevex
         /// <summary>
         /// 畑の腐った商品を回復する
         /// </summary>
-        public bool ReviveSpoilProduct(Farmland farmland, bool? isPayByMoney)
+        public bool ReviveSpoilProduct(Farmland farmland, bool? isPayByMoney = null)
         {
             FarmlandData farmlandData = farmland.FarmlandData;
             Warehouse warehouse = farmland.GetWarehouse();
@@ -2335,7 +2345,7 @@ namespace Britevex
                         string message = string.Empty;
                         switch (error)
                         {
-                            case SocialCloudDocError.T.NoError:
+                            case SocialCloudDocError.T.None:
                                 message = "#sb(LoadSuccess)";
                                 break;
                             case SocialCloudDocError.T.DocumentNotFound:

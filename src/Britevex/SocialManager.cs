@@ -154,7 +154,7 @@ namespace Britevex
                         {
                             achievementTable[id].Progress = achievement.percentCompleted;
                         }
-                        achievementTable[id].State = achievement.completed ? AchievementState.Complete : AchievementState.InProgress;
+                        achievementTable[id].State = achievement.completed ? AchievementState.Completed : AchievementState.Normal;
                     }
                 }
                 if (OnAchievementLoaded != null) OnAchievementLoaded();
@@ -212,7 +212,7 @@ namespace Britevex
                 if (isSuccess == true && achievementTable.TryGetValue(data.Id, out achievement))
                 {
                     achievement.Progress = ctx.Progress;
-                    achievement.State = ctx.IsComplete ? AchievementState.Complete : AchievementState.InProgress;
+                    achievement.State = ctx.IsComplete ? AchievementState.Completed : AchievementState.Normal;
                     if (ctx.IsComplete == true && OnAchievementComplete != null) OnAchievementComplete(data.Id);
                 }
                 logger.InfoFormat("TryUpdateAchievement {0} {1} {2}", isSuccess ? "success" : "fail", data.Id, ctx.Progress);

@@ -110,11 +110,13 @@ namespace Britevex
     }
 
     /// <summary>
-    /// Starts at Asset = 0 with no None member, so an unset value reads as Asset rather than as
+    /// Starts at Asset = 0; None is -1, so an unset value reads as Asset rather than as
     /// missing.
     /// </summary>
     public enum AchievementType
     {
+        None = -1,
+
         /// <summary> 資産 </summary>
         Asset = 0,
 

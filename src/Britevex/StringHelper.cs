@@ -21,7 +21,7 @@ namespace Britevex
         MC.D_1SP,MC.D_10SP,MC.D_100SP,
         MC.D_1OT,MC.D_10OT,};
 
-        public static string NumberToUnitFormat(decimal value, int sliceDigit, int showDigit, bool isZeroTrim = true)
+        public static string NumberToUnitFormat(decimal value, int sliceDigit = 7, int showDigit = 4, bool isZeroTrim = true)
         {
             if (decimal.MaxValue == value) { return "MAX"; }
 

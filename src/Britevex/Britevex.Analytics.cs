@@ -1,0 +1,6 @@
+/*
+ * The Britevex.Analytics namespace, which GameEvent.cs imports; nothing from it is used yet.
+ */
+namespace Britevex.Analytics
+{
+}
