@@ -832,6 +832,20 @@ namespace Britevex
 			SetRegularCustomerUi(regularCustomer, true);
 			FillMarketDealerUiOrRegularCustomerUi(regularCustomer);
 
+			if (farmland.GetCleanerCustomer().IsAppear && currentCleaner == null)
+			{
+				spoilMoneyFee = GameCalculator.CalcDiscardSpoilProductMoneyFee(GameCalculator.CalcProductDefaultPrice(farmlandData, farmland.CurrentLevel), warehouse.SpoilCount);
+				spoilGemFee = GameCalculator.CalcDiscardSpoilProductGemFee(spoilMoneyFee);
+				currentCleaner = CreateCleanerCustomer(CustomerData.Table.Get(CustomerData.Table.PickRandomForCleanerId()));
+				currentCleaner.CleanerMoneyButtonText.Text = StringHelper.NumberToUnitFormat(spoilMoneyFee);
+				currentCleaner.CleanerGemButtonText.Text = spoilGemFee.ToString();
+			}
+			else if (!farmland.GetCleanerCustomer().IsAppear && currentCleaner != null)
+			{
+				ClearCleanerCustomer(currentCleaner);
+				currentCleaner = null;
+			}
+
 			Buff buff = G.MainContext.GetBuff();
 			if (buff != null && buff.IsActive && buff.IsDebuff)
 			{
