@@ -62,8 +62,8 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        // No scene camera is tagged as the main camera.
-        public static Camera main => null;
+        // Scenes carry no tags: the first enabled camera of the loaded scenes is the main one.
+        public static Camera main => System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.SelectMany(Runner.roots.ToArray(), r => r.GetComponentsInChildren<Camera>()), c => c.enabled);
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
     }
 
