@@ -100,7 +100,7 @@ namespace UnityEngine
             }
             foreach (var line in lines.Where(l => !l.Contains("=") && !l.StartsWith("/")))
             {
-                var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(line)).FirstOrDefault(t => t != null);
+                var type = typeof(Resources).Assembly.GetType(line);
                 if (type == null) Debug.LogError("Unknown component " + line + " in " + file);
                 else prefab.AddComponent(type);
             }
