@@ -1,7 +1,7 @@
 /*
- * Build flags that G forwards. The platform flags follow Application.platform; the others are those
- * of a release build (not local, not debug), so release-only paths such as the forced-update check
- * run.
+ * Build flags that G forwards. The platform flags follow Application.platform and IsRelease follows
+ * the engine's development-build flag; the others are fixed (not local, not debug), so paths such as
+ * the forced-update check run.
  */
 using UnityEngine;
 
@@ -30,7 +30,11 @@ namespace Britevex
         }
 
         public const bool IsLocal = false;
-        public const bool IsRelease = true;
+        public static bool IsRelease
+        {
+            get { return !Debug.isDebugBuild; }
+        }
+
         public const bool IsDebug = false;
         public const bool IsAppSolid = false;
     }

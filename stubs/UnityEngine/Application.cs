@@ -1,7 +1,8 @@
 // Stand-in for Unity's Application, Time and Debug, with the enums they use. Settings (environment):
 // UNITY_PERSISTENT_DATA_PATH (default "data" in the working folder), UNITY_PLATFORM (default Android),
 // UNITY_APP_VERSION (default the assembly version), UNITY_SYSTEM_LANGUAGE (default English),
-// UNITY_INTERNET_REACHABILITY (default ReachableViaLocalAreaNetwork). Debug.Log* print to the console
+// UNITY_INTERNET_REACHABILITY (default ReachableViaLocalAreaNetwork), UNITY_DEVELOPMENT_BUILD (1: a development
+// build, Debug.isDebugBuild; default a release build). Debug.Log* print to the console
 // and raise Application.logMessageReceived; Quit only sets a flag that the player loop (Runner) reads.
 using System;
 using System.Diagnostics;
@@ -122,7 +123,7 @@ namespace UnityEngine
             logMessageReceived?.Invoke(condition, stackTrace, type);
         }
 
-        private static string Setting(string name, string fallback)
+        internal static string Setting(string name, string fallback)
         {
             var value = Environment.GetEnvironmentVariable(name);
             return string.IsNullOrEmpty(value) ? fallback : value;
@@ -152,6 +153,11 @@ namespace UnityEngine
 
     public static class Debug
     {
+        public static bool isDebugBuild
+        {
+            get { return Application.Setting("UNITY_DEVELOPMENT_BUILD", "0") == "1"; }
+        }
+
         public static void Log(object message)
         {
             Write(message, LogType.Log, string.Empty);
