@@ -1,5 +1,6 @@
 /*
  * The customer who offers a reward for watching a video, on the times GameCalculator gives.
+ * Its DataId is kept in the save, since the watched video reloads the save before the reward.
  */
 using System;
 
@@ -12,11 +13,12 @@ namespace Britevex
 
         public AdCustomerSaveData ToSaveData()
         {
-            return new AdCustomerSaveData { AppearNextTime = AppearNextTime };
+            return new AdCustomerSaveData { DataId = DataId, AppearNextTime = AppearNextTime };
         }
 
         public void FromSaveData(AdCustomerSaveData data)
         {
+            this.DataId = data.DataId;
             this.AppearNextTime = data.AppearNextTime;
         }
     }
@@ -28,6 +30,8 @@ namespace Britevex
         {
 
         }
+        public int DataId { get; set; }
+
         public long AppearNextTime { get; set; }
     }
 }

@@ -72,7 +72,11 @@ namespace Britevex
                     break;
             }
 
-            OnExit();
+            // A watched video reloads the save first, and the reloaded customer has no OnExit.
+            if (OnExit != null)
+            {
+                OnExit();
+            }
         }
     }
 }
