@@ -781,7 +781,7 @@ namespace Britevex
         {
             foreach (var slotList in userPageSlotDic.Values)
             {
-                var slot = slotList.Find((s) => s.User.Id == userId);
+                var slot = slotList.Find((s) => s.User != null && s.User.Id == userId);
                 if (slot != null)
                 {
                     slot.Profile.sprite = FacebookHelper.GetProfileSprite(userId);
