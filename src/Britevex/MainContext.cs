@@ -2411,7 +2411,7 @@ namespace Britevex
             {
                 SaveDataMigrationV1ToV2(saveData);
             }
-            else if (saveData.Version == 2)
+            if (saveData.Version == 2)
             {
                 SaveDataMigrationV2ToV3(saveData);
             }
