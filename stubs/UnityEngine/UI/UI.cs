@@ -73,11 +73,20 @@ namespace UnityEngine.UI
                 if (on == value)
                     return;
                 on = value;
-                if (value && group != null)
-                    foreach (var other in group.ActiveToggles().Where(t => t != this).ToArray())
+                if (value && (group ?? GroupAbove()) is ToggleGroup owning)
+                    foreach (var other in owning.ActiveToggles().Where(t => t != this).ToArray())
                         other.isOn = false;
                 onValueChanged.Invoke(value);
             }
+        }
+
+        // A toggle with no group set belongs to the group above it, as ToggleGroup.ActiveToggles counts it.
+        private ToggleGroup GroupAbove()
+        {
+            for (var parent = transform.parent; parent != null; parent = parent.parent)
+                if (parent.gameObject.FindComponent(typeof(ToggleGroup)) is ToggleGroup found)
+                    return found;
+            return null;
         }
     }
 
