@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -51,13 +52,13 @@ public static class Game
         Until(() => G.ActiveSceneObject is GameSceneObject && G.MainContext.IsGameStarted);
     }
 
-    /// <summary>Runs frames of 0.1 s until the condition holds, then checks that no exception stopped the game.</summary>
+    /// <summary>Runs frames of 0.1 s (about 3 ms apart, so that the server's answers keep up) until the condition holds, then checks that no exception stopped the game.</summary>
     public static void Until(Func<bool> condition, int maxFrames = 1000)
     {
         for (var i = 0; i < maxFrames && !condition(); i++)
         {
             Runner.Frame(0.1f);
-            Thread.Sleep(1);
+            Thread.Sleep(3);
         }
         Assert.True(condition(), "condition not reached; forced quit: " + G.ForcedQuitMessage);
         Assert.False(G.IsForcedQuit, G.ForcedQuitMessage);
@@ -81,10 +82,10 @@ public static class Game
     {
         var entry = Assembly.Load("GameServer").EntryPoint;
         new Thread(() => entry.Invoke(null, new object[] { new[] { port.ToString() } })) { IsBackground = true }.Start();
-        for (var i = 0; i < 200; i++)
+        // Waits for the listener without connecting to it: a connection that waits while HttpListener starts can crash it.
+        for (var i = 0; i < 200 && !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port); i++)
         {
-            try { using (new TcpClient("127.0.0.1", port)) return; }
-            catch (SocketException) { Thread.Sleep(20); }
+            Thread.Sleep(20);
         }
     }
 
