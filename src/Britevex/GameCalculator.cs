@@ -255,7 +255,7 @@ namespace Britevex
                         continue;
                     }
 
-                    var secondRef = (farmlandData.ProductMinute - 0.008f) * MC.M_60_F / farmlandData.MaxLevel / MC.M_60_F; // 최소치는 max level에서 minute 0.008이 되도록
+                    var secondRef = (farmlandData.ProductMinute - 0.008f) * MC.M_60_F / (farmlandData.MaxLevel - MC.M_1) / MC.M_60_F; // 최소치는 max level에서 minute 0.008이 되도록
                     table.Add((farmlandData.ProductMinute - (lv - 1) * secondRef) * MC.M_60_F);
                 }
 
