@@ -73,7 +73,8 @@ namespace Britevex
                 profileSpriteTable[id] = loaded;
                 G.GameEventSystem.TriggerEvent(new GeProfilePhotoLoaded { UserId = id, Sprite = loaded });
             });
-            return sprite;
+            // The photo may have arrived already, before the caller could hear GeProfilePhotoLoaded.
+            return profileSpriteTable[userId];
         }
 
         public static Sprite GetDefaultProfileSprite()
