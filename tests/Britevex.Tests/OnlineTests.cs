@@ -216,6 +216,7 @@ public class OnlineTests
         var photo = Find(Windler.Find<IfUser>(), "UserSproutSkin/Profile/Portrait/ProfileImage").GetComponent<Image>().sprite;
         Assert.Same(FacebookHelper.GetProfileSprite(FacebookHelper.MyId), photo);
         Assert.NotSame(FacebookHelper.GetDefaultProfileSprite(), photo);
+        Assert.Same(photo, Find(slot, "ProfileImage").GetComponent<Image>().sprite);
 
         Click(ranking, friends + "Content/Connect/DisconnectButton");
         Assert.False(G.MainContext.IsConnectFacebook);
