@@ -78,6 +78,35 @@ public class AppTests
         Assert.Equal(gem + 8, SavedFile().CashGem);
     }
 
+    // A restart on the same data folder while the auto-tap buff runs keeps the buff and taps the current farmland.
+    [Fact]
+    public void RestartWithAnActiveAutoTapBuffKeepsTheBuffAndTaps()
+    {
+        var dir = Directory.CreateTempSubdirectory("britevex-").FullName;
+        Game.Run(SaveWithAutoTap, "UNITY_PERSISTENT_DATA_PATH=" + dir);
+        Game.Run(RestartWithAutoTap, "UNITY_PERSISTENT_DATA_PATH=" + dir);
+    }
+
+    static void SaveWithAutoTap()
+    {
+        Game.Boot();
+        BuildWheat();
+        Game.Frames(3); // the farmland's page is shown: only the restart meets the buff before it
+        G.MainContext.AttachBuff(400104002);
+        Runner.SendPause(true);
+    }
+
+    static void RestartWithAutoTap()
+    {
+        Game.Boot();
+        Assert.True(G.MainContext.GetBuff().IsAutoTap);
+        var work = G.MainContext.GetFarmland(Wheat).GetWorkData();
+        var start = work.ProductTimeSpanSecond;
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Game.Frames(20);
+        Assert.True(work.ProductTimeSpanSecond - start > clock.Elapsed.TotalSeconds + 1.4, start + " -> " + work.ProductTimeSpanSecond);
+    }
+
     // Job 19: language
     [Fact] public void LanguageDialogSwitchesToKoreanThroughPatchScene() => Game.Run(Language);
 
