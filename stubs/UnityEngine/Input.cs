@@ -1,7 +1,10 @@
 // Stand-in for Unity's Input, Touch, Screen, SystemInfo and their enums. Headless there is no pointer
-// or touch; the host and tests press keys (and mouse buttons, as KeyCode.Mouse0 + n) with SimulateKeyPress.
+// or touch screen; the host and tests press keys (and mouse buttons, as KeyCode.Mouse0 + n) with
+// SimulateKeyPress, and put touches on the next frame with SimulateTouch: touchCount and touches give
+// that frame's touches, mousePosition the position of the first of them while a touch is down.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -14,6 +17,8 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began = 0,
+        Moved = 1,
+        Stationary = 2,
         Ended = 3
     }
 
@@ -27,6 +32,7 @@ namespace UnityEngine
     public static class Input
     {
         private static readonly Dictionary<KeyCode, int> releaseFrames = new Dictionary<KeyCode, int>();
+        private static readonly List<KeyValuePair<int, Touch>> frameTouches = new List<KeyValuePair<int, Touch>>();
 
         // Presses and releases a key: GetKeyUp(key) is true during the next frame only.
         public static void SimulateKeyPress(KeyCode key) => releaseFrames[key] = Time.frameCount + 1;
@@ -35,11 +41,18 @@ namespace UnityEngine
 
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        public static Vector3 mousePosition => Vector3.zero;
+        // Adds one touch to the next frame only.
+        public static void SimulateTouch(Vector2 position, TouchPhase phase, Vector2 deltaPosition = default(Vector2))
+        {
+            frameTouches.RemoveAll(t => t.Key <= Time.frameCount);
+            frameTouches.Add(new KeyValuePair<int, Touch>(Time.frameCount + 1, new Touch { position = position, phase = phase, deltaPosition = deltaPosition }));
+        }
 
-        public static int touchCount => 0;
+        public static Vector3 mousePosition => touchCount > 0 ? (Vector3)touches[0].position : Vector3.zero;
 
-        public static Touch[] touches => new Touch[0];
+        public static int touchCount => touches.Length;
+
+        public static Touch[] touches => frameTouches.Where(t => t.Key == Time.frameCount).Select(t => t.Value).ToArray();
     }
 
     public static class Screen

@@ -146,7 +146,7 @@ public class AppTests
     }
 
     // Job 21: settings and info
-    [Fact] public void UserDialogTogglesSoundAndOpensHelpPagesReviewAndQuickView() => Game.Run(SettingsAndInfo);
+    [Fact] public void UserDialogTogglesSoundAndOpensHelpPagesAndReview() => Game.Run(SettingsAndInfo);
 
     static void SettingsAndInfo()
     {
@@ -174,13 +174,6 @@ public class AppTests
         Assert.Null(G.UiManager.FindFromDialogRoot<IfWriteReviewDialog>());
         G.MainContext.TryShowWriteReviewDialog();
         Assert.Null(G.UiManager.FindFromDialogRoot<IfWriteReviewDialog>());
-
-        // The farmland list's long press opens the quick view (no touches headless).
-        var quickView = G.UiManager.ShowModalPrefabByName("QuickViewDialog").Dialog.transform;
-        var items = quickView.Find("FarmlandList").GetComponent<ScrollRect>().content;
-        Assert.Equal(GameConst.Data.FarmlandMaxCount, items.childCount);
-        Click(items.GetChild(0), "GoButton");
-        Assert.Null(G.UiManager.FindFromDialogRoot<IfQuickViewDialog>());
     }
 
     // Job 22: game reset

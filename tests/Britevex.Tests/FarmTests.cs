@@ -51,6 +51,18 @@ public class FarmTests
         return f;
     }
 
+    // A built wheat farmland, then a ranch on the second slot, shown as the current farmland.
+    static Farmland WheatThenRanch()
+    {
+        Start();
+        Buy("FarmlandWheat");
+        var wheat = Built(Wheat);
+        G.MainContext.IncReadyMoneyAndMyAsset(100m);
+        Buy("FarmlandRanch");
+        Game.Until(() => G.MainContext.CurrentFarmland?.FarmlandData.Id == Ranch, 20);
+        return wheat;
+    }
+
     static Transform Item(int id)
     {
         Transform item = null;
@@ -58,6 +70,15 @@ public class FarmTests
             .Where(r => r.name.StartsWith("FarmlandItemRoot") && r.childCount > 0).Select(r => r.GetChild(0))
             .FirstOrDefault(i => i.GetComponent<IfFarmlandItem>().Farmland?.FarmlandData.Id == id)) != null, 20);
         return item;
+    }
+
+    static readonly Vector2 OnFarmland = new Vector2(360f, 640f);
+
+    // One frame with touches at a screen position.
+    static void Touch(TouchPhase phase, Vector2 position, Vector2 delta = default(Vector2), int fingers = 1)
+    {
+        for (var i = 0; i < fingers; i++) Input.SimulateTouch(position, phase, delta);
+        Game.Frames(1);
     }
 
     static void ShowCustomer(Farmland f)
@@ -96,7 +117,7 @@ public class FarmTests
 
     // Job 4: production
     [Fact]
-    public void ProductionFillsTheWarehouseStopsWhenFullAndAutoTappingSpeedsIt() => Game.Run(Production);
+    public void ProductionFillsTheWarehouseStopsWhenFullAndTappingSpeedsIt() => Game.Run(Production);
 
     static void Production()
     {
@@ -116,12 +137,48 @@ public class FarmTests
         w.RemoveProduct(1);
         Game.Until(() => work.State == WS.Working, 20);
 
-        // Headless there is no touch, so the auto-tap buff taps: every 0.5 s of game time, 0.5 s forward.
-        G.MainContext.AttachBuff(400104002);
+        // Six fingers tap in each of two frames 0.1 s apart: the first ten taps take 0.5 s off each.
+        var taps = G.MainContext.GetAchievementValue(AchievementType.Tap);
+        work.ProductTimeSpanSecond = 0f;
         var clock = Stopwatch.StartNew();
-        var start = work.ProductTimeSpanSecond;
-        Game.Frames(20);
-        Assert.True(work.ProductTimeSpanSecond - start > clock.Elapsed.TotalSeconds + 1.4, "auto-tapping did not speed production: " + start + " -> " + work.ProductTimeSpanSecond);
+        Touch(TouchPhase.Began, OnFarmland, fingers: 6);
+        Touch(TouchPhase.Began, OnFarmland, fingers: 6);
+        Assert.InRange(work.ProductTimeSpanSecond, 5f, 5f + clock.Elapsed.TotalSeconds + 0.1);
+        Assert.Equal(taps + 10, G.MainContext.GetAchievementValue(AchievementType.Tap));
+
+        // Past the continuous-tapping window, a tap above the farmland or while a dialog is open does nothing.
+        Game.Frames(2);
+        Touch(TouchPhase.Began, new Vector2(360f, 100f));
+        Click(Canvas, "Menu/RightMenu/ManagementButton");
+        Touch(TouchPhase.Began, OnFarmland);
+        Assert.Equal(taps + 10, G.MainContext.GetAchievementValue(AchievementType.Tap));
+    }
+
+    // Job 21's QuickViewDialog and job 7's moving, by touch: a press held still over the farmland opens
+    // the quick view, and a swipe in ManagementDialog moves to the previous or the next farmland.
+    [Fact]
+    public void LongPressOpensTheQuickViewAndSwipesMoveBetweenFarmlands() => Game.Run(Gestures);
+
+    static void Gestures()
+    {
+        var wheat = WheatThenRanch();
+        G.UiManager.HideModalAll(); // the unlock and achievement dialogs the purchase brought
+        Touch(TouchPhase.Began, OnFarmland);
+        for (var i = 0; i < 4; i++) Touch(TouchPhase.Stationary, OnFarmland);
+        Assert.Null(Dialog<IfQuickViewDialog>());
+        Touch(TouchPhase.Stationary, OnFarmland);
+        Touch(TouchPhase.Stationary, OnFarmland);
+        var items = Dialog<IfQuickViewDialog>().Find("FarmlandList").GetComponent<ScrollRect>().content;
+        Assert.Equal(GameConst.Data.FarmlandMaxCount, items.childCount);
+        Click(items.GetChild(0), "GoButton");
+        Assert.Null(Dialog<IfQuickViewDialog>());
+        Game.Until(() => G.MainContext.CurrentFarmland == wheat, 20);
+
+        Click(Canvas, "Menu/RightMenu/ManagementButton");
+        Touch(TouchPhase.Moved, OnFarmland, new Vector2(-30f, 0f));
+        Game.Until(() => G.MainContext.CurrentFarmland?.FarmlandData.Id == Ranch, 20);
+        Touch(TouchPhase.Moved, OnFarmland, new Vector2(30f, 0f));
+        Game.Until(() => G.MainContext.CurrentFarmland == wheat, 20);
     }
 
     // Job 5: regular customers and selling
@@ -178,12 +235,7 @@ public class FarmTests
 
     static void Upgrade()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var wheat = Built(Wheat);
-        G.MainContext.IncReadyMoneyAndMyAsset(100m);
-        Buy("FarmlandRanch");
-        Game.Until(() => G.MainContext.CurrentFarmland?.FarmlandData.Id == Ranch, 20);
+        var wheat = WheatThenRanch();
         Click(Canvas, "Menu/RightMenu/ManagementButton");
         var dialog = Dialog<IfManagementDialog>();
         Click(dialog, "FarmlandMove/LeftButton");
