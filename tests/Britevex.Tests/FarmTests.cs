@@ -51,12 +51,18 @@ public class FarmTests
         return f;
     }
 
-    // A built wheat farmland, then a ranch on the second slot, shown as the current farmland.
-    static Farmland WheatThenRanch()
+    // A booted game past its tutorial with a working wheat farmland.
+    static Farmland BuiltWheat()
     {
         Start();
         Buy("FarmlandWheat");
-        var wheat = Built(Wheat);
+        return Built(Wheat);
+    }
+
+    // A built wheat farmland, then a ranch on the second slot, shown as the current farmland.
+    static Farmland WheatThenRanch()
+    {
+        var wheat = BuiltWheat();
         G.MainContext.IncReadyMoneyAndMyAsset(100m);
         Buy("FarmlandRanch");
         Game.Until(() => G.MainContext.CurrentFarmland?.FarmlandData.Id == Ranch, 20);
@@ -121,9 +127,7 @@ public class FarmTests
 
     static void Production()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var f = Built(Wheat);
+        var f = BuiltWheat();
         var work = f.GetWorkData();
         var w = f.GetWarehouse();
         work.ProductTimeSpanSecond = GameCalculator.CalcProductSecond(f.FarmlandData);
@@ -187,9 +191,7 @@ public class FarmTests
 
     static void Customers()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var f = Built(Wheat);
+        var f = BuiltWheat();
         f.GetWarehouse().AddProduct(1, 5);
         ShowCustomer(f);
         var c = f.GetRegularCustomer();
@@ -215,9 +217,7 @@ public class FarmTests
 
     static void Spoilage()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var f = Built(Wheat);
+        var f = BuiltWheat();
         f.GetWarehouse().AddProduct(DateTime.UtcNow.AddDays(-3), 1, 4);
         Assert.Equal(4, f.GetWarehouse().SpoilCount);
         var item = Item(Wheat);
@@ -257,9 +257,7 @@ public class FarmTests
 
     static void SellFarmland()
     {
-        Start();
-        Buy("FarmlandWheat");
-        Built(Wheat);
+        BuiltWheat();
         Click(Canvas, "Menu/RightMenu/ManagementButton");
         Click(Dialog<IfManagementDialog>(), "SellButton");
         Game.Until(() => Dialog<IfSellFarmlandDialog>() != null, 20);
@@ -365,9 +363,7 @@ public class FarmTests
 
     static void SaveRoundTrip()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var f = Built(Wheat);
+        var f = BuiltWheat();
         f.GetWarehouse().AddProduct(1, 3);
         ShowCustomer(f);
         var c = f.GetRegularCustomer();
@@ -400,9 +396,7 @@ public class FarmTests
 
     static void CleanerPayments()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var f = Built(Wheat);
+        var f = BuiltWheat();
         f.GetWarehouse().AddProduct(DateTime.UtcNow.AddDays(-3), 1, 10); // fee 50 money or 1 gem
         Assert.False(G.MainContext.SellProduct(f, 1));
         G.MainContext.DecReadyMoney(360m);
@@ -437,9 +431,7 @@ public class FarmTests
 
     static void Jackpot()
     {
-        Start();
-        Buy("FarmlandWheat");
-        var f = Built(Wheat);
+        var f = BuiltWheat();
         G.MainContext.IncReadyMoneyAndMyAsset(10000m);
         f.GetWarehouse().AddProduct(1, 5);
         ShowCustomer(f);
