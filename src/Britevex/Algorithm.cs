@@ -82,7 +82,7 @@ namespace Britevex
         {
             // For example, 3.RotateLeft(4) is 48: the bits shifted off the top come back in at the
             // bottom.
-            return (value << count) | (value >> (32 - count));
+            return (value << count) | (int)((uint)value >> (32 - count));
         }
 
         public static void ForEachItem<T>(this IList<T> list, Action<T> action)

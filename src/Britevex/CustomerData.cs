@@ -88,7 +88,7 @@ namespace Britevex
 
                 BuffData buffData = BuffData.Table.Get(this.I0);
 
-                int floorDurationMin = Mathf.RoundToInt(buffData.DurationMin / 60);
+                int floorDurationMin = Mathf.FloorToInt(buffData.DurationMin);
                 int roundDurationSec = Mathf.RoundToInt(buffData.DurationMin * 60);
 
                 switch (buffData.Type)

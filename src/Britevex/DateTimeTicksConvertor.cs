@@ -34,7 +34,7 @@ namespace Britevex
 			}
 			else if (objectType == typeof(DateTime?))
 			{
-				ret = (DateTime?)((DateTime?)Read(reader, objectType, existingValue, serializer)).Value;
+				ret = reader.TokenType == JsonToken.Null ? null : (DateTime?)((DateTime?)Read(reader, objectType, existingValue, serializer)).Value;
 			}
 
 			return ret;

@@ -1324,7 +1324,7 @@ namespace Britevex
             {
                 for (int level = oldLevel + 1; level <= newLevel; ++level)
                 {
-                    if (1 <= level && level <= 20)
+                    if (1 <= level && level < 20)
                     {
                         string eventType = string.Format(InAppEventType.FARMLAND_D, level);
                         this.TrackEventToAppsFlyer(eventType);

@@ -440,6 +440,7 @@ namespace Britevex {
                 if (ctx.OnLoad != null) ctx.OnLoad(ctx.UserId, www.texture);
                 logger.DebugFormat("TryLoadProfileTexture Success (id:{0})", ctx.UserId);
             }
+            www.Dispose();
 		}
 		/// <summary>
 		/// Runs for the lifetime of this component. Yielding the nested IEnumerator makes Unity run
@@ -498,6 +499,11 @@ namespace Britevex {
             // Passes "app_non_users" as the recipient filter; a null maxRecipients leaves the
             // recipient count unlimited.
             FB.AppRequest(message, null, new List<object>() { "app_non_users" }, null, maxRecipients, null, title, result => {
+                if (result.Cancelled || !string.IsNullOrEmpty(result.Error)) {
+                    if (onError != null) onError(result.Cancelled ? "Cancel" : result.Error);
+                    logger.ErrorFormat("TryInviteFriends {0}", result.Cancelled ? "Cancel" : result.Error);
+                    return;
+                }
                 if (onInvite != null) onInvite();
                 logger.Info("TryInviteFriends Success");
             });

@@ -385,9 +385,8 @@ namespace Britevex {
 
             if (!IsRelease) {
                 // Builds a file name of the form sm_{UTC time as yyyyMMddHHmmss}_{process id}.txt
-                // under DataPath, with a backslash separator; the process id keeps two runs in the
-                // same second apart.
-                var path = string.Format("{0}\\sm_{1}_{2}.txt",
+                // under DataPath; the process id keeps two runs in the same second apart.
+                var path = string.Format("{0}/sm_{1}_{2}.txt",
                     DataPath, DateTime.UtcNow.ToString("yyyyMMddHHmmss"), Process.GetCurrentProcess().Id);
                 fileLogger = new WinFileLogger(path, Common.Logging.LogLevel.All);
                 fileLogger.Attach();

@@ -50,7 +50,7 @@ namespace Britevex
                 GameDataJsonSerializer.Populate(Encoding.UTF8.GetString(textAsset.bytes), target);
                 if (isOptional)
                 {
-                    Debug.LogFormat("GameDataJsonHelper.LoadToExist<T> {0} loaded. type={0}", path, typeof(T).Name);
+                    Debug.LogFormat("GameDataJsonHelper.LoadToExist<T> {0} loaded. type={1}", path, typeof(T).Name);
                 }
             }
             catch (Exception e)

@@ -189,10 +189,10 @@ namespace Britevex
                         // when it is closed.
                         G.MainContext.IncGem(achievementData.Gem, true, MoneyChangeReason.Achievement);
                         G.ActLogManager.Achievement(achievementData.Id);
+                        // Waiting for the hide, plus the one-second pause, shows queued achievements
+                        // strictly one at a time.
+                        yield return StartCoroutine(handle.WaitForHide());
                     }
-                    // Waiting for the hide, plus the one-second pause, shows queued achievements
-                    // strictly one at a time.
-                    yield return StartCoroutine(handle.WaitForHide());
                 }
             }
         }

@@ -20,7 +20,7 @@ namespace Britevex
             var mainMessage = transform.Find("MainMessageText").GetComponent<TextLocalizer>();
             mainMessage.Text = string.Format("#sb({0})", data.Name);
             var subMessage = transform.Find("SubMessageText").GetComponent<TextLocalizer>();
-            subMessage.Text = G.StringBag.TranslateFormat(string.Format("#sb({0})", data.Desc), data.ValueDec.ToString("0,0"));
+            subMessage.Text = G.StringBag.TranslateFormat(string.Format("#sb({0})", data.Desc), data.ValueDec.ToString("#,0"));
             var descText = transform.Find("Background/Reward/Gem").GetComponent<TextLocalizer>();
             descText.Text = string.Format("+{0}", data.Gem);
 

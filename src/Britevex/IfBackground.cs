@@ -58,6 +58,7 @@ namespace Britevex
         {
             G.GameEventSystem.UnregisterHandler(typeof(GeBuffChanged), OnGeBuffChanged);
             G.GameEventSystem.UnregisterHandler(typeof(GeJackpotBuffChanged), OnGeJackpotBuffChanged);
+            birdCoroutine = null;
         }
 
         private void OnGeBuffChanged(GameEvent arg)

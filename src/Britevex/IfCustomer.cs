@@ -305,6 +305,8 @@ namespace Britevex
         private void ShowCustomerUi(CustomerData data)
         {
             var customerUi = this.CreateCustomerUi(data);
+            if(customerUi == null)
+                return;
 
             customerUi.NameText.Text = $"#sb({data.Name})";
             customerUi.IconImage.sprite = G.ResourceManager.LoadSprite(data.IconPath);

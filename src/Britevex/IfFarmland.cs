@@ -282,6 +282,9 @@ namespace Britevex {
         private void OnGeBuffChanged(GameEvent arg) {
             Buff buff = G.MainContext.GetBuff();
             if (buff.IsActive == true && buff.IsAutoTap == true) {
+                if (autoTappingCoroutine != null) {
+                    StopCoroutine(autoTappingCoroutine);
+                }
                 autoTappingCoroutine = StartCoroutine(UpdateAutoTapping());
             } else if (autoTappingCoroutine != null) {
                 StopCoroutine(autoTappingCoroutine);

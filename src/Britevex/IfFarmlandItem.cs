@@ -216,6 +216,20 @@ namespace Britevex
 				workProgressBarMaxLevelTween.Kill();
 				workProgressBarMaxLevelTween = null;
 			}
+			if (jackpotPriceFxSequence != null)
+			{
+				jackpotPriceFxSequence.Kill();
+				jackpotPriceFxSequence = null;
+			}
+		}
+
+		protected override void OnDestroy()
+		{
+			if (workData != null)
+			{
+				workData.OnStateChanged -= OnFarmlandWorkStateChanged;
+			}
+			base.OnDestroy();
 		}
 
 		void OnGeUpgradeFarmland(GameEvent arg)
@@ -514,6 +528,10 @@ namespace Britevex
 								"#sb(FailedSpoilProductDiscard)",
 								"#sb(OK)", null);
 						}
+						else
+						{
+							targetFarmland.GetCleanerCustomer().OnExit();
+						}
 					}
 					else
 						G.ExternalServiceManager.Logger.ErrorFormat("Farmland is null on PlacementType.Cleaner callback");
@@ -564,6 +582,10 @@ namespace Britevex
 
 		public void Setup(Farmland farmland)
 		{
+			if (workData != null)
+			{
+				workData.OnStateChanged -= OnFarmlandWorkStateChanged;
+			}
 			this.farmland = farmland;
 			farmlandData = farmland.FarmlandData;
 			workData = farmland.GetWorkData();
@@ -587,10 +609,7 @@ namespace Britevex
 			buildFrontFence.AnimationName = string.Empty;
 			buildSaw.gameObject.SetActive(false);
 
-			if (workData.OnStateChanged == null)
-			{
-				workData.OnStateChanged += OnFarmlandWorkStateChanged;
-			}
+			workData.OnStateChanged += OnFarmlandWorkStateChanged;
 
 			// 초기 상태 문지기 역할
 			OnFarmlandWorkStateChanged(workData.State, workData.State);

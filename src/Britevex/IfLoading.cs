@@ -129,7 +129,7 @@ namespace Britevex
                     var transition = new DiamondsTransition()
                     {
                         diamondColor = Color.clear,
-                        duration = 1.25f,
+                        duration = duration,
                     };
 
                     TransitionKit.instance.transitionToNextFrame(transition, OnTransitionToHide);

@@ -290,7 +290,7 @@ namespace Britevex
 					case Language.ChineseSimplified:G.MainContext.CountryCode = "CN"; break;
 					case Language.ChineseTraditional:G.MainContext.CountryCode = "CN"; break;
 					case Language.Japanese:         G.MainContext.CountryCode = "JP"; break;
-					case Language.Arabic:           G.MainContext.CountryCode = "AR"; break;
+					case Language.Arabic:           G.MainContext.CountryCode = "SA"; break;
 					case Language.Thai:             G.MainContext.CountryCode = "TH"; break;
 				}
 			}

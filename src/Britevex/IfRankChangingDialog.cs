@@ -61,7 +61,8 @@ namespace Britevex
             var action = UiDialogAction<bool>.Create(
                 this,
                 (isSuccess) => {
-                    G.MainContext.RankRewardGiveTime = utcRewardTime.Ticks;
+                    if (isSuccess)
+                        G.MainContext.RankRewardGiveTime = utcRewardTime.Ticks;
                 },
                 (isSuccess) => {
                     if (isSuccess)

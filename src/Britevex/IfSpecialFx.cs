@@ -48,10 +48,9 @@ namespace Britevex
 		{
 			GePlaySpecialFx geScore = arg as GePlaySpecialFx;
 
-			StopAllCoroutines();
-
 			if (geScore.ShowBlind)
 			{
+				StopAllCoroutines();
 				StartCoroutine(PlayBlindShowAndHide(geScore.Duration));
 			}
 

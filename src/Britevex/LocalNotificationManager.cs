@@ -30,20 +30,20 @@ namespace Britevex
         
         public static void SendNotification(int id, long delay, string title, string message, int badgeCount, Color32 bgColor, bool isSound = true, bool isVibrate = true, bool isLights = true, string bigIcon = "")
         {
-            AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+            using (AndroidJavaClass jc = new AndroidJavaClass(fullClassName))
             if (jc != null)
             {
                 // The Java side takes milliseconds, so a 90-second delay becomes 90000.
                 long delayTime = delay * 1000;
                 // The colour is packed as 0xRRGGBB; for example, r=1, g=2, b=3 gives 65536 + 512 +
                 // 3 = 66051, which is 0x010203.
-                jc.CallStatic("SetNotification", new object[] { id, delayTime, title, message, message, badgeCount, (isSound ? 1 : 0), (isVibrate ? 1 : 0), (isLights ? 1 : 0), string.Empty, smallIcon, (bgColor.r << 16) + (bgColor.g << 8) + bgColor.b });
+                jc.CallStatic("SetNotification", new object[] { id, delayTime, title, message, message, badgeCount, (isSound ? 1 : 0), (isVibrate ? 1 : 0), (isLights ? 1 : 0), bigIcon, smallIcon, (bgColor.r << 16) + (bgColor.g << 8) + bgColor.b });
             }
         }
 
         public static void CancelNotification(int id)
         {
-            AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+            using (AndroidJavaClass jc = new AndroidJavaClass(fullClassName))
             if (jc != null)
             {
                 jc.CallStatic("CancelNotification", new object[] { id });
@@ -52,7 +52,7 @@ namespace Britevex
 
         public static void CancelAllNotification()
         {
-            AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+            using (AndroidJavaClass jc = new AndroidJavaClass(fullClassName))
             if (jc != null)
             {
                 jc.CallStatic("CancelAllNotification", new object[] { });
@@ -61,7 +61,7 @@ namespace Britevex
 
         public static void ClearLocalNotification(int id)
         {
-            AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+            using (AndroidJavaClass jc = new AndroidJavaClass(fullClassName))
             if (jc != null)
             {
                 jc.CallStatic("ClearLocalNotification", new object[] { id });
@@ -70,7 +70,7 @@ namespace Britevex
 
         public static void ClearAllNotification()
         {
-            AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+            using (AndroidJavaClass jc = new AndroidJavaClass(fullClassName))
             if (jc != null)
             {
                 jc.CallStatic("ClearLocalNotifications", new object[] { });
@@ -79,7 +79,7 @@ namespace Britevex
 
         public static void ClearBadgeCount()
         {
-            AndroidJavaClass jc = new AndroidJavaClass(fullClassName);
+            using (AndroidJavaClass jc = new AndroidJavaClass(fullClassName))
             if (jc != null)
             {
                 jc.CallStatic("ClearBadgeCount", new object[] { });
@@ -156,8 +156,9 @@ namespace Britevex
 
             // Converts a remaining time measured at normal speed into real seconds, for a buff
             // that changes the speed during its remaining applyTime seconds. At scale 2 with time
-            // 100 and applyTime 30, the result is 70 + 15 = 85; time 20 at scale 2 gives 10. Scale
-            // 0 stops progress for the buff's duration, so that duration is added.
+            // 100 and applyTime 30, the buff does 60 of the work in 30 seconds, so the result is
+            // 40 + 30 = 70; time 20 at scale 2 gives 10. Scale 0 stops progress for the buff's
+            // duration, so that duration is added.
             var calcTime = new System.Func<float, float, float, float>((time, applyTime, timeScale) =>
             {
                 if (timeScale == 1f)
@@ -170,7 +171,7 @@ namespace Britevex
                 }
                 else
                 {
-                    return time > applyTime ? ((time - applyTime) + (applyTime / timeScale)) : (time / timeScale);
+                    return time > applyTime * timeScale ? ((time - applyTime * timeScale) + applyTime) : (time / timeScale);
                 }
             });
 

@@ -21,9 +21,10 @@ namespace Britevex
 
         internal static void OnLog(LogSource source, LogLevel level, object message, Exception exception)
         {
-            if (Log != null)
+            LogHandler log = Log;
+            if (log != null)
             {
-                Log(source, level, message, exception);
+                log(source, level, message, exception);
             }
         }
     }

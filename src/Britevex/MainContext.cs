@@ -787,6 +787,11 @@ namespace Britevex
                 return false;
             }
 
+            if (GetReadyMoney() < GameCalculator.CalcFarmlandBuildCost(farmland.FarmlandData, farmland.NextLevel))
+            {
+                return false;
+            }
+
             if (!farmland.TryUpgrade())
             {
                 return false;
@@ -2460,11 +2465,19 @@ namespace Britevex
                 buff.FromSaveData(saveData.BuffSaveData);
                 buff.IsActive = true;
             }
+            else if (buff.IsActive)
+            {
+                DetachBuff();
+            }
 
             if (saveData.JackpotBuffSaveData != null)
             {
                 jackpotBuff.FromSaveData(saveData.JackpotBuffSaveData);
                 jackpotBuff.IsActive = true;
+            }
+            else if (jackpotBuff.IsActive)
+            {
+                DetachJackpotBuff();
             }
 
             unlockEmptyFarmlandCount = saveData.UnlockEmptyFarmlandCount;

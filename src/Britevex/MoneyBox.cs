@@ -47,7 +47,7 @@ namespace Britevex
 
         public int GetDigit()
         {
-            return value.ToString().Length;
+            return decimal.Floor(value).ToString().Length;
         }
     }
 }

@@ -47,12 +47,18 @@ namespace Britevex
             }
 
             // 웹 서버 데이타 로딩 
+            var isLoadFailed = false;
             yield return StartCoroutine(G.ResourceManager.LoadGameData((progress) =>
             {
                 ifLoading.SetProgressBar(progress, string.Format("Resource Loading ... {0}%", Mathf.RoundToInt(progress * 100f)));
             }, error => {
                 ifLoading.SetProgressBar(0f, "Please exit the app and restart");
+                isLoadFailed = true;
             }));
+            if (isLoadFailed)
+            {
+                yield break;
+            }
 
             // IAP 초기화 
             G.IapManager.Initialize();

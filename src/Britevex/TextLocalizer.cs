@@ -95,9 +95,11 @@ namespace Britevex
                         int tagEnd = translation.IndexOf(">", colorStart) + 1;
                         string colorTag = translation.Substring(colorStart, tagEnd - colorStart);
                         string body = translation.Substring(tagEnd, translation.IndexOf("</color>") - tagEnd);
+                        string tail = translation.Substring(translation.IndexOf("</color>") + "</color>".Length);
                         head = RTLService.RTL.ConvertWordWrap(head, ArabicWidth, null, ArabicNumberFormat, false);
                         body = RTLService.RTL.ConvertWordWrap(body, ArabicWidth, null, ArabicNumberFormat, false);
-                        translation = string.Format("{0}{1}{2}</color>", head, colorTag, body);
+                        tail = RTLService.RTL.ConvertWordWrap(tail, ArabicWidth, null, ArabicNumberFormat, false);
+                        translation = string.Format("{0}{1}{2}</color>{3}", head, colorTag, body, tail);
                         translation = translation.Replace("\r\n\r\n", "\r\n");
                     }
 

@@ -41,7 +41,7 @@ namespace Britevex
 
         public bool IsFull
         {
-            get { return StorageSize == CurrentCount; }
+            get { return StorageSize <= CurrentCount; }
         }
 
         public Dictionary<long, int> GetProductList
@@ -216,7 +216,7 @@ namespace Britevex
 
             public void Add(long spoilTime, int amount)
             {
-                if (StorageSize == CurrentCount || amount <= 0) { return; }
+                if (StorageSize <= CurrentCount || amount <= 0) { return; }
 
                 if (!productList.ContainsKey(spoilTime)) { productList.Add(spoilTime, 0); }
 

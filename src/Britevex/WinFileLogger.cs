@@ -2,7 +2,8 @@
  * Writes log messages at or above a chosen level to a UTF-16 text file, one line each. Attach
  * opens the file and subscribes to LogManager.Log. A message raised on the main thread is written
  * at once, after the entries queued by other threads are drained; other threads only append to
- * pendingLogs under a lock. Detach unsubscribes, then flushes and closes the writer.
+ * pendingLogs under a lock. Detach unsubscribes, then writes the queued entries, flushes and
+ * closes the writer.
  */
 using System;
 using System.Collections.Generic;
@@ -62,7 +63,7 @@ namespace Britevex
             try
             {
                 // FileShare.Read lets other readers open the file while it is being written.
-                fileStreamWriter = new StreamWriter(new FileStream(logFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read), Encoding.Unicode);
+                fileStreamWriter = new StreamWriter(new FileStream(logFilePath, FileMode.Create, FileAccess.Write, FileShare.Read), Encoding.Unicode);
             }
             catch (Exception)
             {
@@ -81,6 +82,7 @@ namespace Britevex
                 return;
             }
             LogManager.Log -= OnLog;
+            Flush();
             attached = false;
 
             if (fileStreamWriter != null)

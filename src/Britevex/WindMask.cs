@@ -130,7 +130,11 @@ namespace Britevex
 
         public static WindMask AttachTo(GameObject go, float? progress)
         {
-            var instance = go.GetComponent<WindMask>() ?? go.AddComponent<WindMask>();
+            var instance = go.GetComponent<WindMask>();
+            if (instance == null)
+            {
+                instance = go.AddComponent<WindMask>();
+            }
             if (progress.HasValue)
             {
                 instance.Progress = progress.Value;
