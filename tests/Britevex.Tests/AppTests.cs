@@ -105,6 +105,13 @@ public class AppTests
         var clock = System.Diagnostics.Stopwatch.StartNew();
         Game.Frames(20);
         Assert.True(work.ProductTimeSpanSecond - start > clock.Elapsed.TotalSeconds + 1.4, start + " -> " + work.ProductTimeSpanSecond);
+
+        // The buff bought again restarts the tapping, which still taps once each half second.
+        G.MainContext.AttachBuff(400104002);
+        start = work.ProductTimeSpanSecond;
+        clock.Restart();
+        Game.Frames(20);
+        Assert.InRange(work.ProductTimeSpanSecond - start - clock.Elapsed.TotalSeconds, 1.4, 2.6);
     }
 
     // Job 19: language
@@ -129,6 +136,12 @@ public class AppTests
         Assert.Equal("Korean", File.ReadAllText(DataFile("Language")));
         Assert.Equal("NotoSansKR-Regular", G.ResourceManager.LoadFont(Britevex.Language.Korean).name);
         Game.Until(() => TextOf("Tutorial/Root/MessageBox/Text") == "여기를 눌러 첫 사업을 시작하세요!");
+
+        G.MainContext.Language = Britevex.Language.Arabic; // a wrapped Arabic text keeps what follows its colour tag
+        var label = new GameObject("Label").AddComponent<Text>().gameObject.AddComponent<TextLocalizer>();
+        label.ArabicWidth = 100f;
+        label.Text = "a <color=#fff>b</color> c";
+        Assert.Equal("a <color=#fff>b</color> c", label.TextUi.text);
     }
 
     [Fact] public void LanguageStaysWhenOfflineAndTheNetworkCheckShows() => Game.Run(LanguageOffline, "UNITY_INTERNET_REACHABILITY=NotReachable");
@@ -338,6 +351,16 @@ public class AppTests
         Runner.SendPause(false);
         Assert.Contains(log, l => l.EndsWith("UnityNotificationManager.CancelAllNotification()"));
         Assert.Contains(log, l => l.EndsWith("UnityNotificationManager.ClearLocalNotifications()"));
+
+        // The x2 speed buff's last 20 s do 40 s of the 99.5 s left to fill the warehouse: 79.5 s.
+        var work = G.MainContext.GetFarmland(Wheat).GetWorkData();
+        work.BuildTimeSpanSecond = 1e6f;
+        Game.Until(() => work.State == Farmland.WorkState.Working);
+        G.MainContext.AttachBuff(400102001);
+        G.MainContext.GetBuff().ElapsedTime = 40f;
+        work.ProductTimeSpanSecond = 0.5f;
+        Runner.SendPause(true);
+        Assert.Contains(log, l => l.Contains("UnityNotificationManager.SetNotification(4, 79000, "));
     }
 
     [Fact] public void SaveCipherAndBsonRoundTripAndRejectDamage() => Game.Run(Cipher);

@@ -98,6 +98,7 @@ public class EconomyTests
         Assert.Equal(0, ev.DataId);
         Game.Until(() => CustomerUi("GoodEvent") == null, 50);
         Assert.False(Mc.IsPossibleGlobalCustomerAppear());
+        Assert.StartsWith("Sell prices +50% for 1 min.", CustomerData.Table.Get(Merchant).TranslatedDesc);
     }
 
     [Fact]
@@ -479,8 +480,12 @@ public class EconomyTests
         Assert.Null(Dialog<IfAchievementDialog>());
         Assert.Contains("[Social] achievement ACHIEVEMENT_ID_NEW_STORE 80", logs);
 
+        var other = G.UiManager.ShowModalPrefabByName("AchievementDialog"); // the completed one waits for it
         Assert.True(Mc.SellProduct(farmland, 1));
-        Game.Until(() => Dialog<IfAchievementDialog>() != null, 30);
+        Game.Frames(15);
+        Assert.Equal(gem, Mc.GetGem());
+        other.Dialog.Hide();
+        Game.Until(() => Mc.GetGem() == gem + 1, 30);
         Assert.Contains("[Social] achievement ACHIEVEMENT_ID_NEW_STORE 100", logs);
         Assert.Equal("#sb(AchievementSell)", Message<IfAchievementDialog>("MainMessageText"));
         Assert.Equal("+1", Message<IfAchievementDialog>("Background/Reward/Gem"));

@@ -333,7 +333,9 @@ public class FarmTests
         var dialog = Dialog<IfManagementDialog>();
         Click(dialog, "UpgradeButton");
         Assert.Equal("#sb(NeedMoreCash)", ConfirmMessage());
+        Assert.False(G.MainContext.UpgradeFarmland(f));
         Assert.Equal(WS.Working, f.GetWorkData().State);
+        Assert.Equal(100m, G.MainContext.GetReadyMoney());
 
         G.MainContext.IncReadyMoney(1000000m);
         Assert.True(G.MainContext.UpgradeFarmland(f));
@@ -529,5 +531,10 @@ public class FarmTests
         Assert.True(w.ReviveSpoilProduct(0));
         Assert.Equal((0, 7), (w.SpoilCount, w.SpoilTonightCount));
         Assert.Equal(today.AddDays(1), w.GetNextSpoilTime());
+
+        w.SetStorageSize(5); // below the 7 held: full, and nothing more goes in
+        Assert.True(w.IsFull);
+        w.AddProduct(today, 1, 1);
+        Assert.Equal(7, w.CurrentCount);
     }
 }

@@ -164,7 +164,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void RankOvertakeSharePaysItsGemsOnceADay() => Game.Run(RankOvertakeShare);
+    public void RankOvertakeSharePaysItsGemsOnceADay() => Game.Run(RankOvertakeShare, "UNITY_INTERNET_REACHABILITY=NotReachable");
 
     static IfRankChangingDialog ShowOvertake()
     {
@@ -178,6 +178,12 @@ public class OnlineTests
         Game.Boot();
         var gem = G.MainContext.GetGem();
         var dialog = ShowOvertake();
+        Click(dialog, "ShareButton"); // offline the share fails, and the day's reward stays
+        Assert.Equal(gem, G.MainContext.GetGem());
+        dialog.Hide();
+        Game.Frames(1);
+        Environment.SetEnvironmentVariable("UNITY_INTERNET_REACHABILITY", "ReachableViaLocalAreaNetwork");
+        dialog = ShowOvertake();
         Assert.True(Find(dialog, "ShareButton").GetComponent<Button>().interactable);
         Assert.Equal("+2", Text(dialog, "ShareButton/GemImage/Text"));
         Click(dialog, "ShareButton");
