@@ -352,7 +352,7 @@ public class AppTests
         Assert.Contains(log, l => l.EndsWith("UnityNotificationManager.CancelAllNotification()"));
         Assert.Contains(log, l => l.EndsWith("UnityNotificationManager.ClearLocalNotifications()"));
 
-        // The x2 speed buff's last 20 s do 40 s of the 99.5 s left to fill the warehouse: 79.5 s.
+        // The x2 speed buff's last 20 s do 40 s of the 99.5 s left to fill the warehouse (the tutorial's 10 s cycle): 79.5 s.
         var work = G.MainContext.GetFarmland(Wheat).GetWorkData();
         work.BuildTimeSpanSecond = 1e6f;
         Game.Until(() => work.State == Farmland.WorkState.Working);
