@@ -500,8 +500,9 @@ namespace Britevex {
             // recipient count unlimited.
             FB.AppRequest(message, null, new List<object>() { "app_non_users" }, null, maxRecipients, null, title, result => {
                 if (result.Cancelled || !string.IsNullOrEmpty(result.Error)) {
-                    if (onError != null) onError(result.Cancelled ? "Cancel" : result.Error);
-                    logger.ErrorFormat("TryInviteFriends {0}", result.Cancelled ? "Cancel" : result.Error);
+                    var error = result.Cancelled ? "Cancel" : result.Error;
+                    if (onError != null) onError(error);
+                    logger.ErrorFormat("TryInviteFriends {0}", error);
                     return;
                 }
                 if (onInvite != null) onInvite();

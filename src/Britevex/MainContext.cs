@@ -787,7 +787,8 @@ namespace Britevex
                 return false;
             }
 
-            if (GetReadyMoney() < GameCalculator.CalcFarmlandBuildCost(farmland.FarmlandData, farmland.NextLevel))
+            decimal cost = GameCalculator.CalcFarmlandBuildCost(farmland.FarmlandData, farmland.NextLevel);
+            if (GetReadyMoney() < cost)
             {
                 return false;
             }
@@ -797,7 +798,6 @@ namespace Britevex
                 return false;
             }
 
-            decimal cost = GameCalculator.CalcFarmlandBuildCost(farmland.FarmlandData, farmland.NextLevel);
             DecReadyMoney(cost, true, MoneyChangeReason.UpgradeFarmland);
 
             RegularCustomer regularCustomer = farmland.GetRegularCustomer();
