@@ -1,5 +1,5 @@
 // App tests: save and load, language, settings and info, reset, exit, tutorial, local notifications,
-// forced quit and the FPS display (jobs 18-30 of PLAN.md), then the rules they rest on.
+// forced quit and the FPS display, then the rules they rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,7 +46,7 @@ public class AppTests
         return farmland;
     }
 
-    // Job 18: local save and load
+    // Local save and load
     [Fact] public void PauseSavesEncryptedFileAndResumeReloadsItWithOfflineCatchUp() => Game.Run(SaveAndLoad);
 
     static void SaveAndLoad()
@@ -114,7 +114,7 @@ public class AppTests
         Assert.InRange(work.ProductTimeSpanSecond - start - clock.Elapsed.TotalSeconds, 1.4, 2.6);
     }
 
-    // Job 19: language
+    // Language
     [Fact] public void LanguageDialogSwitchesToKoreanThroughPatchScene() => Game.Run(Language);
 
     static void Language()
@@ -158,7 +158,7 @@ public class AppTests
         Assert.False(File.Exists(DataFile("Language")));
     }
 
-    // Job 21: settings and info
+    // Settings and info
     [Fact] public void UserDialogTogglesSoundAndOpensHelpPagesAndReview() => Game.Run(SettingsAndInfo);
 
     static void SettingsAndInfo()
@@ -189,7 +189,7 @@ public class AppTests
         Assert.Null(G.UiManager.FindFromDialogRoot<IfWriteReviewDialog>());
     }
 
-    // Job 22: game reset
+    // Game reset
     [Fact] public void GameResetDialogStartsAFreshGame() => Game.Run(Reset);
 
     static void Reset()
@@ -211,7 +211,7 @@ public class AppTests
         Assert.Empty(saved.FarmlandList ?? new List<FarmlandSaveData>());
     }
 
-    // Job 23: exit
+    // Exit
     [Fact] public void EscapeClosesTopDialogThenExitDialogQuits() => Game.Run(Exit);
 
     static void Exit()
@@ -232,7 +232,7 @@ public class AppTests
         Assert.True(Runner.QuitRequested);
     }
 
-    // Job 24: tutorial
+    // Tutorial
     [Fact] public void TutorialLeadsTheFirstPurchaseAndSavesItsStep() => Game.Run(Tutorial);
 
     static void Tutorial()
@@ -248,7 +248,7 @@ public class AppTests
         Assert.Equal(2, SavedFile().TutorialIndex);
     }
 
-    // Job 25: local notifications
+    // Local notifications
     [Fact] public void PauseSchedulesIosRemindersAndResumeCancelsThem() => Game.Run(Notifications, "UNITY_PLATFORM=IPhonePlayer");
 
     static void Notifications()
@@ -264,7 +264,7 @@ public class AppTests
         Assert.Empty(NotificationServices.scheduledLocalNotifications);
     }
 
-    // Job 28: forced quit
+    // Forced quit
     [Fact] public void UnhandledExceptionShowsForcedQuitWithItsName() => Game.Run(ForcedQuit);
 
     static IEnumerator Throw(Exception e)
@@ -296,7 +296,7 @@ public class AppTests
         Assert.True(Runner.QuitRequested);
     }
 
-    // Job 30: FPS display
+    // FPS display
     [Fact] public void FpsDisplayShowsFrameRateInDevelopmentBuild() => Game.Run(Fps, "UNITY_DEVELOPMENT_BUILD=1");
 
     static void Fps()

@@ -5,7 +5,7 @@ using Xunit;
 
 public class DataTests
 {
-    // Job 1 (PatchScene's data load): every table loads through GameDataLoader, with the ids the code names.
+    // PatchScene's data load: every table loads through GameDataLoader, with the ids the code names.
     [Fact]
     public void PatchSceneLoadsEveryTableWithTheIdsTheCodeNames() => Game.Run(LoadsEveryTable);
 

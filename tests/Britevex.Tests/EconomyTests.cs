@@ -68,7 +68,7 @@ public class EconomyTests
         return logs;
     }
 
-    // Job 10: global customers (event, ad) appear on their timers and apply their effect
+    // Global customers (event, ad) appear on their timers and apply their effect
     [Fact]
     public void EventAndAdCustomersAppearOnTheirTimersAndApplyTheirEffect() => Game.Run(GlobalCustomers);
 
@@ -204,7 +204,7 @@ public class EconomyTests
         Assert.All(drawn, d => Assert.True(d.Category == CustomerCategory.T.GoodEvent && !d.IsBuff));
     }
 
-    // Job 11: a bad customer's debuff lowers prices until cut with an ad and gems
+    // A bad customer's debuff lowers prices until cut with an ad and gems
     [Fact]
     public void BadCustomersDebuffLowersPricesUntilCutWithAnAdAndGems() => Game.Run(Debuff);
 
@@ -286,7 +286,7 @@ public class EconomyTests
         Assert.Equal(1f, Mc.SellMagnification);
     }
 
-    // Job 12: free gems for a watched ad, then the button waits for its timer
+    // Free gems for a watched ad, then the button waits for its timer
     [Fact]
     public void FreeGemButtonRewardsAWatchedAdAndThenWaitsForItsTimer() => Game.Run(FreeGem);
 
@@ -308,7 +308,7 @@ public class EconomyTests
         Assert.True(button.transform.Find("RemainTimeText").gameObject.activeSelf);
     }
 
-    // Job 13: the shop lists its items and applies one bought with gems; money it lacks is refused
+    // The shop lists its items and applies one bought with gems; money it lacks is refused
     [Fact]
     public void ShopListsItemsAndAppliesOneBoughtWithGemsButRefusesMissingMoney() => Game.Run(Shop);
 
@@ -465,7 +465,7 @@ public class EconomyTests
         Assert.Equal(0, granted);
     }
 
-    // Job 14: a completed achievement shows its dialog once, pays its gems and syncs to the social service
+    // A completed achievement shows its dialog once, pays its gems and syncs to the social service
     [Fact]
     public void CompletedAchievementShowsItsDialogOncePaysItsGemsAndSyncs() => Game.Run(Achievements);
 
@@ -499,7 +499,7 @@ public class EconomyTests
         Assert.Equal(gem + 1, Mc.GetGem());
     }
 
-    // Job 29: each ad network plays a rewarded placement, and the ads are tracked
+    // Each ad network plays a rewarded placement, and the ads are tracked
     [Fact]
     public void EachAdNetworkPlaysARewardedPlacementAndTheAdsAreTracked() => Game.Run(Ads);
 

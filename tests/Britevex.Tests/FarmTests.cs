@@ -1,5 +1,5 @@
 // Farm tests: building, production, customers and selling, spoilage, upgrade, selling a farmland and
-// unlocks (jobs 3-9), driven through the menu, the dialogs' buttons and the farmland items on the
+// unlocks, driven through the menu, the dialogs' buttons and the farmland items on the
 // running GameScene; then the rules these rest on.
 using System;
 using System.Diagnostics;
@@ -93,7 +93,7 @@ public class FarmTests
         Game.Until(() => f.GetRegularCustomer().IsAppear, 20);
     }
 
-    // Job 3: build a farmland
+    // Build a farmland
     [Fact]
     public void BuildFarmlandWithMoneyOrGemsAndCutItsBuildTimeByAdAndGems() => Game.Run(BuildFarmland);
 
@@ -121,7 +121,7 @@ public class FarmTests
         Assert.Equal(gems - 3, G.MainContext.GetGem());
     }
 
-    // Job 4: production
+    // Production
     [Fact]
     public void ProductionFillsTheWarehouseStopsWhenFullAndTappingSpeedsIt() => Game.Run(Production);
 
@@ -158,7 +158,7 @@ public class FarmTests
         Assert.Equal(taps + 10, G.MainContext.GetAchievementValue(AchievementType.Tap));
     }
 
-    // Job 21's QuickViewDialog and job 7's moving, by touch: a press held still over the farmland opens
+    // QuickViewDialog and moving between farmlands, by touch: a press held still over the farmland opens
     // the quick view, and a swipe in ManagementDialog moves to the previous or the next farmland.
     [Fact]
     public void LongPressOpensTheQuickViewAndSwipesMoveBetweenFarmlands() => Game.Run(Gestures);
@@ -185,7 +185,7 @@ public class FarmTests
         Game.Until(() => G.MainContext.CurrentFarmland == wheat, 20);
     }
 
-    // Job 5: regular customers and selling
+    // Regular customers and selling
     [Fact]
     public void RegularCustomerComesWithAVariedPriceAndSellingOneOrAllRaisesMoneyAndAsset() => Game.Run(Customers);
 
@@ -211,7 +211,7 @@ public class FarmTests
         Game.Until(() => !c.IsAppear, 20);
     }
 
-    // Job 6: spoilage
+    // Spoilage
     [Fact]
     public void SpoiledGoodsBringTheCleanerWhoRevivesThemForMoney() => Game.Run(Spoilage);
 
@@ -229,7 +229,7 @@ public class FarmTests
         Game.Until(() => Child(item, "CleanerCustomer(Clone)") == null, 20);
     }
 
-    // Job 7: upgrade a farmland
+    // Upgrade a farmland
     [Fact]
     public void ManagementDialogMovesBetweenFarmlandsAndUpgradesOnATimer() => Game.Run(Upgrade);
 
@@ -251,7 +251,7 @@ public class FarmTests
         Assert.Equal(12, wheat.GetWarehouse().StorageSize);
     }
 
-    // Job 8: sell a farmland
+    // Sell a farmland
     [Fact]
     public void SellFarmlandDialogRemovesTheFarmlandAndRefundsHalfItsCost() => Game.Run(SellFarmland);
 
@@ -269,7 +269,7 @@ public class FarmTests
         Assert.Equal(1, G.MainContext.TotalFarmlandSellCount);
     }
 
-    // Job 9: unlocks
+    // Unlocks
     [Fact]
     public void AssetAndHighestSalePriceUnlockSlotsAndANewFarmlandKind() => Game.Run(Unlocks);
 

@@ -64,7 +64,7 @@ public class OnlineTests
         return urls;
     }
 
-    // Job 2: forced update
+    // Forced update
     [Fact]
     public void NewerStoreVersionCountsDownOpensTheStoreAndQuits() => Game.Run(ForcedUpdate, "AOS_VERSION=1.0.1");
 
@@ -86,7 +86,7 @@ public class OnlineTests
         Assert.Equal(new[] { GameConst.Data.AppleAppStoreDirectUrl }, urls);
     }
 
-    // Job 15: ranking and league (league promotion reward)
+    // Ranking and league (league promotion reward)
     [Fact]
     public void ReachingALeagueOffersItsRewardPaidOnceFromTheRankingDialog() => Game.Run(LeaguePromotion);
 
@@ -194,7 +194,7 @@ public class OnlineTests
         Assert.False(Find(ShowOvertake(), "ShareButton").GetComponent<Button>().interactable);
     }
 
-    // Job 16: Facebook
+    // Facebook
     [Fact]
     public void FacebookConnectShowsNameFriendsScoresAndPhotoThenDisconnects() => Game.Run(Facebook, "FB_USER_NAME=Test Farmer");
 
@@ -279,7 +279,7 @@ public class OnlineTests
         return message;
     }
 
-    // Job 17: cloud save and load
+    // Cloud save and load
     [Fact]
     public void CloudSaveThenLoadRestoresTheGameThroughSavedGames() => Game.Run(CloudSaveGpgs);
 
@@ -309,7 +309,7 @@ public class OnlineTests
         Assert.True(File.Exists(DataPath("iCloud", MainContext.SaveFileName)));
     }
 
-    // Job 20: country
+    // Country
     [Fact]
     public void RankingTakesTheServersCountryCodeAndCountryDialogChangesIt() => Game.Run(Country, "COUNTRY_CODE=KR");
 
@@ -356,7 +356,7 @@ public class OnlineTests
     // Frames that take some real time: the log sender paces itself by the clock.
     static void UntilInRealTime(Func<bool> condition) => Game.Until(() => { Thread.Sleep(5); return condition(); }, 3000);
 
-    // Job 26: action logs
+    // Action logs
     [Fact]
     public void ActionLogsAreSavedOnPauseSentAfterwardAndSentInBatches() => Game.Run(ActionLogs);
 
@@ -404,7 +404,7 @@ public class OnlineTests
         Assert.Empty(Received());
     }
 
-    // Job 27: network check dialog
+    // Network check dialog
     [Fact]
     public void OfflineRankingShowsNetworkCheckWhoseRetryClosesItOnceOnline() =>
         Game.Run(NetworkCheck, "UNITY_INTERNET_REACHABILITY=NotReachable");

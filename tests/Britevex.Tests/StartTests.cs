@@ -6,7 +6,7 @@ using Xunit;
 
 public class StartTests
 {
-    // Job 1: LogoScene -> PatchScene -> GameScene through the host's scene table, a new game on a fresh data folder.
+    // The start: LogoScene -> PatchScene -> GameScene through the host's scene table, a new game on a fresh data folder.
     [Fact]
     public void StartReachesGameSceneWithANewGame() => Game.Run(Start);
 
