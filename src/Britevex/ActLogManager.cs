@@ -254,7 +254,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 1,
+                Code = (short)ActLogCode.LogInfo,
                 S0 = messageWithException
             });
         }
@@ -263,7 +263,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 2,
+                Code = (short)ActLogCode.LogWarn,
                 S0 = messageWithException
             });
         }
@@ -272,7 +272,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 3,
+                Code = (short)ActLogCode.LogError,
                 S0 = messageWithException
             });
         }
@@ -281,7 +281,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 4,
+                Code = (short)ActLogCode.LogFatal,
                 S0 = messageWithException
             });
         }
@@ -293,7 +293,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 5,
+                Code = (short)ActLogCode.PurchaseInit,
                 I0 = itemId,
                 Ti0 = (isAndroid ? ((byte) 1) : ((byte) 2)),
                 S0 = storeSpecificId,
@@ -310,7 +310,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 6,
+                Code = (short)ActLogCode.PurchaseProc,
                 I0 = itemId,
                 Ti0 = (byte)errorCode,
                 S0 = storeSpecificId,
@@ -327,7 +327,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 7,
+                Code = (short)ActLogCode.PurchaseVal,
                 I0 = itemId,
                 Ti0 = phase,
                 Ti1 = forgedState,
@@ -343,7 +343,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 8,
+                Code = (short)ActLogCode.PurchaseFin,
                 I0 = itemId,
                 Ti0 = (isSuccess ? ((byte) 1) : ((byte) 2)),
                 Ti1 = error,
@@ -359,7 +359,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 9,
+                Code = (short)ActLogCode.GameInitialize,
                 I0 = reason,
                 Ti0 = (isEmulator ? ((byte) 1) : ((byte) 0)),
                 S0 = backupData
@@ -374,7 +374,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 10,
+                Code = (short)ActLogCode.CashGemChange,
                 I0 = reason,
                 S0 = delta,
                 S1 = total
@@ -385,7 +385,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 11,
+                Code = (short)ActLogCode.MyAssetChange,
                 I0 = reason,
                 S0 = delta,
                 S1 = total
@@ -396,7 +396,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 12,
+                Code = (short)ActLogCode.ReadyMoneyChange,
                 I0 = reason,
                 S0 = delta,
                 S1 = total
@@ -410,7 +410,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 15,
+                Code = (short)ActLogCode.BuyFarmland,
                 I0 = id,
                 Ti0 = currentFarmlandCount,
                 Ti1 = totalEmptyFarmlandCount
@@ -421,7 +421,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 16,
+                Code = (short)ActLogCode.SellFarmland,
                 I0 = id,
                 I1 = level,
                 Ti0 = currentFarmlandCount,
@@ -436,7 +436,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 17,
+                Code = (short)ActLogCode.UpgradeFarmland,
                 I0 = id,
                 I1 = toLevel,
                 Ti0 = (isComplete ? ((byte) 2) : ((byte) 1))
@@ -447,7 +447,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 20,
+                Code = (short)ActLogCode.FunctionalItem,
                 I0 = id,
                 I1 = i1
             });
@@ -460,7 +460,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 30,
+                Code = (short)ActLogCode.AttachBuff,
                 I0 = id
             });
         }
@@ -469,7 +469,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 31,
+                Code = (short)ActLogCode.DetachBuff,
                 I0 = id
             });
         }
@@ -478,7 +478,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 32,
+                Code = (short)ActLogCode.AttachJackpotBuff,
                 I0 = id
             });
         }
@@ -487,7 +487,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 33,
+                Code = (short)ActLogCode.DetachJackpotBuff,
                 I0 = id
             });
         }
@@ -496,7 +496,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 35,
+                Code = (short)ActLogCode.Achievement,
                 I0 = id
             });
         }
@@ -508,7 +508,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 50,
+                Code = (short)ActLogCode.SocialLogin,
                 Ti0 = (byte) (G.IsIOS ? 1 : 2),
                 I0 = snuidCount,
                 S0 = playerId,
@@ -520,7 +520,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 51,
+                Code = (short)ActLogCode.FacebookLogin,
                 S0 = userId
             });
         }
@@ -533,7 +533,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 60,
+                Code = (short)ActLogCode.Placement,
                 I0 = (int) type,
                 I1 = Mathf.RoundToInt(elapsedSeconds),
                 Ti0 = (isNoAvailableAd ? ((byte) 1) : ((byte) 0)),
@@ -548,7 +548,7 @@ namespace Britevex
         {
             this.AddLog(new ActLog
             {
-                Code = 90,
+                Code = (short)ActLogCode.GameDataSave,
                 Ti0 = (isCloud ? ((byte) 1) : ((byte) 0)),
                 Ti1 = cloudError
             });

@@ -34,9 +34,9 @@ namespace Britevex
 
         private void OnLog(LogSource source, global::Common.Logging.LogLevel level, object message, Exception exception)
         {
-            // In Common.Logging's level order, values below 3 are All, Trace and Debug, which are
+            // In Common.Logging's level order, values below Info are All, Trace and Debug, which are
             // dropped here. Off passes this check but matches no branch below.
-            if ((int)level < 3)
+            if (level < global::Common.Logging.LogLevel.Info)
             {
                 return;
             }

@@ -746,7 +746,7 @@ namespace Britevex
 
             TotalFarmlandSellCount++;
             
-            if (farmland.CurrentLevel == SaveFileBackupMaxCount)
+            if (farmland.CurrentLevel == 10)
             {
                 IncAchievementValue(AchievementType.SellFarmlandLv10);
             }
