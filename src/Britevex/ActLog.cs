@@ -24,9 +24,9 @@ namespace Britevex
         public int I0;
         [DefaultValue(0)]
         public int I1;
-        [DefaultValue((long)0L)]
+        [DefaultValue(0L)]
         public long Bi0;
-        [DefaultValue((long)0L)]
+        [DefaultValue(0L)]
         public long Bi1;
         [DefaultValue((short)0)]
         public short Si0;

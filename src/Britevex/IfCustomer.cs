@@ -344,7 +344,7 @@ namespace Britevex
                     if(data.IsBuff)
                     {
                         var buffData = BuffData.Table.Get(data.I0);
-                        var durationTimeSpan = new TimeSpan((long)GameCalculator.CalcAutoElapsedBuffTime(buffData.Duration) * TimeSpan.TicksPerSecond).Negate();
+                        var durationTimeSpan = new TimeSpan(GameCalculator.CalcAutoElapsedBuffTime(buffData.Duration) * TimeSpan.TicksPerSecond).Negate();
                         buffDurationText = StringHelper.TimeSpanToString(durationTimeSpan);
                     }
 
@@ -428,9 +428,9 @@ namespace Britevex
                 {
                     if(this.activeCustomerData == null && data != null)
                     {
-                        G.UiManager.HideModalAll((UiDialog)Windler.Find<IfAchievementDialog>());
+                        G.UiManager.HideModalAll(Windler.Find<IfAchievementDialog>());
                         this.ShowCustomerUi(data);
-                        G.MainContext.PlayCustomerSound(data.SoundName, (int)data.SoundCount);
+                        G.MainContext.PlayCustomerSound(data.SoundName, data.SoundCount);
                     }
                     else if(data == null)
                     {
@@ -440,7 +440,7 @@ namespace Britevex
                     {
                         this.HideCustomerUi();
                         this.ShowCustomerUi(data);
-                        G.MainContext.PlayCustomerSound(data.SoundName, (int)data.SoundCount);
+                        G.MainContext.PlayCustomerSound(data.SoundName, data.SoundCount);
                     }
                 }
                 yield return new WaitForSeconds(0.1f);

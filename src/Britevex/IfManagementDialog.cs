@@ -108,7 +108,7 @@ namespace Britevex
 
             if (G.MainContext.CurrentFarmland != null)
             {
-                var index = G.MainContext.GetSortedFarmlandList().FindIndex(f => (object)f == G.MainContext.CurrentFarmland);
+                var index = G.MainContext.GetSortedFarmlandList().FindIndex(f => f == G.MainContext.CurrentFarmland);
 
                 farmlandLeftMove.SetActive(index != 0);
                 farmlandRightMove.SetActive(index != G.MainContext.GetFarmlandCount() - 1);
@@ -154,7 +154,7 @@ namespace Britevex
                 return;
             }
 
-            var index = G.MainContext.GetSortedFarmlandList().FindIndex(f => (object)f == G.MainContext.CurrentFarmland);
+            var index = G.MainContext.GetSortedFarmlandList().FindIndex(f => f == G.MainContext.CurrentFarmland);
 
             if (isLeft)
             {

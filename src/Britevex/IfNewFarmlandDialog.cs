@@ -267,7 +267,7 @@ namespace Britevex
 
                 // 시간당 가격
                 var marketPriceGo = go.transform.Find("MarketPriceText").gameObject;
-                marketPriceGo.GetComponent<TextLocalizer>().Text = G.StringBag.TranslateFormat("#sb(PerMinute_d)", StringHelper.NumberToUnitFormat(Math.Round(calProductPrice * (decimal)60 / (decimal)calProductSecond), 7, 4, true));
+                marketPriceGo.GetComponent<TextLocalizer>().Text = G.StringBag.TranslateFormat("#sb(PerMinute_d)", StringHelper.NumberToUnitFormat(Math.Round(calProductPrice * 60 / (decimal)calProductSecond), 7, 4, true));
 
                 // 건설하는데 필요한 시간
                 var buildTimeGo = go.transform.Find("BuildTimeText").gameObject;

@@ -287,7 +287,7 @@ namespace Britevex
                     // each further batch needed. With size 10, count 3, amount 2, cycle 60 and 20
                     // seconds elapsed, ceil(7/2) = 4 batches, so the result is 40 + 60 * 3 = 220
                     // seconds.
-                    float remainTime = (productSecond - workData.ProductTimeSpanSecond) + (productSecond * ((Mathf.CeilToInt((float)(storageSize - farmland.GetWarehouse().CurrentCount) / (float)productAmount)) - 1));
+                    float remainTime = (productSecond - workData.ProductTimeSpanSecond) + (productSecond * ((Mathf.CeilToInt((float)(storageSize - farmland.GetWarehouse().CurrentCount) / productAmount)) - 1));
 
 
                     if (buff.IsActive)

@@ -2790,7 +2790,7 @@ namespace Britevex
 
                             if (buffEndTicks < nowTicks)
                             {
-                                int maxPossibleBuffedTime = (int) ((float) (buffEndTicks - offlineNumTicks) / (float) calcuratedTips);
+                                int maxPossibleBuffedTime = (int) ((float) (buffEndTicks - offlineNumTicks) / calcuratedTips);
                                 remainElapseProducted.Add(new KeyValuePair<int, long>(maxPossibleBuffedTime, calcuratedTips));
 
                                 long remainTakenTime = offlineNumTicks + (maxPossibleBuffedTime * calcuratedTips);
@@ -2812,20 +2812,20 @@ namespace Britevex
 
                                     if (remainTakenTime + productNumTicksOrg < nowTicks)
                                     {
-                                        maxPossibleBuffedTime = (int) ((float) (nowTicks - remainTakenTime) / (float) productNumTicksOrg);
+                                        maxPossibleBuffedTime = (int) ((float) (nowTicks - remainTakenTime) / productNumTicksOrg);
                                         remainElapseProducted.Add(new KeyValuePair<int, long>(maxPossibleBuffedTime, productNumTicksOrg));
                                     }
                                 }
                             }
                             else
                             {
-                                int maxPossibleBuffedTime = (int) ((float) (nowTicks - offlineNumTicks) / (float) calcuratedTips);
+                                int maxPossibleBuffedTime = (int) ((float) (nowTicks - offlineNumTicks) / calcuratedTips);
                                 remainElapseProducted.Add(new KeyValuePair<int, long>(maxPossibleBuffedTime,calcuratedTips));
                             }
                         }
                         else
                         {
-                            int maxPossibleTakenTime = (int) ((float) (nowTicks - offlineNumTicks) / (float) productNumTicksOrg);
+                            int maxPossibleTakenTime = (int) ((float) (nowTicks - offlineNumTicks) / productNumTicksOrg);
                             remainElapseProducted.Add(new KeyValuePair<int, long>(maxPossibleTakenTime, productNumTicksOrg));
                         }
 

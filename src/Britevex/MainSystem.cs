@@ -311,7 +311,7 @@ namespace Britevex
                             {
                                 if (eventCus.DataId == 0)
                                 {
-                                    if (G.MainContext.GetMyAsset() < (decimal)GameConst.Data.EventCustomerBadEventAppearAsset)
+                                    if (G.MainContext.GetMyAsset() < GameConst.Data.EventCustomerBadEventAppearAsset)
                                     {
                                         eventCus.DataId = isIssuableBuffTypeCustomer ? CustomerData.Table.PickRandomForNonBuffGoodEventId() : CustomerData.Table.PickRandomForGoodEventId();
                                     }
