@@ -55,8 +55,7 @@ namespace Britevex
 		{
 			long ticks = serializer.Deserialize<long>(reader);
 
-			DateTime result = new DateTime(ticks, DateTimeKind.Utc);
-			return result;
+			return new DateTime(ticks, DateTimeKind.Utc);
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Britevex
 
 			FarmlandData farmlandData = farmland.FarmlandData;
 
-			currentFarmlandImage.sprite = currentFarmlandImage.sprite = G.ResourceManager.LoadSprite(string.Format("Ui/Farmland/{0}", farmlandData.Id));
+			currentFarmlandImage.sprite = G.ResourceManager.LoadSprite(string.Format("Ui/Farmland/{0}", farmlandData.Id));
 			currentFarmlandImage.SetNativeSize();
 			currentFarmlandImage.rectTransform.localScale = Vector3.one * 0.47f;
 

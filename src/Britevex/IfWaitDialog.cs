@@ -51,7 +51,7 @@ namespace Britevex
             messageText.Text = message;
             popup.SetActive(true);
 
-            Transform t = popup.gameObject.transform;
+            Transform t = popup.transform;
             // Kills any running scale tween first, so a repeated call restarts cleanly from 0.6.
             t.DOKill();
             t.localScale = 0.6f * Vector3.one;

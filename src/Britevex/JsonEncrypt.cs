@@ -85,8 +85,7 @@ public class JsonEncrypt<T> {
             encData[3] = (byte)((time & 0xFF000000) >> 24);
             XorCipher.Encrypt(encData, 4, baseData, 0, baseData.Length, xorKey);
             
-            string storedStr = Convert.ToBase64String(encData);
-            return storedStr;
+            return Convert.ToBase64String(encData);
         }
         catch(System.Exception e)
         {

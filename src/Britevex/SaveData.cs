@@ -124,8 +124,7 @@ namespace Britevex
                 encArray[3] = (byte)((seed & 0xFF000000) >> 24);
 
                 XorCipher.Encrypt(encArray, 4, bsonArray, 0, bsonArray.Length, key);
-                string encData = Convert.ToBase64String(encArray);
-                return encData;
+                return Convert.ToBase64String(encArray);
             }
             catch (Exception e)
             {
@@ -145,8 +144,7 @@ namespace Britevex
 
                 byte[] bsonArray = new byte[encArray.Length - 4];
                 XorCipher.Encrypt(bsonArray, 0, encArray, 4, bsonArray.Length, key);
-                SaveData saveData = FromBsonArray(bsonArray);
-                return saveData;
+                return FromBsonArray(bsonArray);
             }
             catch (Exception e)
             {
