@@ -231,20 +231,20 @@ namespace Britevex
                 stringBuilder.Append(this.secretKey[log.Rid%9]);
             }
             string s = stringBuilder.ToString();
-            byte[] array;
+            byte[] hash;
             // The using block disposes the MD5 instance once the 16-byte digest is computed.
-            using (MD5 mD = MD5.Create())
+            using (MD5 md5 = MD5.Create())
             {
-                array = mD.ComputeHash(Encoding.UTF8.GetBytes(s));
+                hash = md5.ComputeHash(Encoding.UTF8.GetBytes(s));
             }
-            StringBuilder stringBuilder2 = new StringBuilder();
-            for (int j = 0; j < array.Length; j++)
+            StringBuilder hexBuilder = new StringBuilder();
+            for (int j = 0; j < hash.Length; j++)
             {
-                byte b = array[j];
-                stringBuilder2.Append(b.ToString("X2"));
+                byte hashByte = hash[j];
+                hexBuilder.Append(hashByte.ToString("X2"));
             }
             // "X2" writes uppercase hex pairs, so ToLower makes the final digest lowercase.
-            return stringBuilder2.ToString().ToLower();
+            return hexBuilder.ToString().ToLower();
         }
 
         /// <summary>

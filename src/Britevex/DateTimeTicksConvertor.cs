@@ -47,8 +47,8 @@ namespace Britevex
 
 		public static void Write(JsonWriter writer, Object value, JsonSerializer serializer)
 		{
-			DateTime obj = (DateTime)value;
-			writer.WriteValue(obj.Ticks);
+			DateTime dateTime = (DateTime)value;
+			writer.WriteValue(dateTime.Ticks);
 		}
 
 		public static Object Read(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer)

@@ -242,9 +242,9 @@ namespace Britevex
             admobMapAndroidAndIos.Add(PlacementType.Cleaner, new List<string>() { "YOUR_ADMOB_AD_UNIT_ID_ANDROID_CLEANER", "YOUR_ADMOB_AD_UNIT_ID_IOS_CLEANER" });
 
             Array typeArray = Enum.GetValues (typeof(PlacementType));
-            foreach (object obj in typeArray)
+            foreach (object value in typeArray)
             {
-                PlacementType type = (PlacementType)obj;
+                PlacementType type = (PlacementType)value;
                 this.placementDataList.Add (new PlacementData () {
                     Type = type,
                     Name = type.ToString (),

@@ -21,12 +21,12 @@ namespace Britevex
             mainMessage.Text = string.Format("#sb({0})", data.Name);
             var subMessage = transform.Find("SubMessageText").GetComponent<TextLocalizer>();
             subMessage.Text = G.StringBag.TranslateFormat(string.Format("#sb({0})", data.Desc), data.ValueDec.ToString("#,0"));
-            var descText = transform.Find("Background/Reward/Gem").GetComponent<TextLocalizer>();
-            descText.Text = string.Format("+{0}", data.Gem);
+            var rewardGemText = transform.Find("Background/Reward/Gem").GetComponent<TextLocalizer>();
+            rewardGemText.Text = string.Format("+{0}", data.Gem);
 
             // 공유 보상 
-            var descText1 = transform.Find("ShareButton/Gem").GetComponent<TextLocalizer>();
-            descText1.Text = string.Format("+{0}", 1);
+            var shareRewardGemText = transform.Find("ShareButton/Gem").GetComponent<TextLocalizer>();
+            shareRewardGemText.Text = string.Format("+{0}", 1);
         }
 
         private void OnClickCloseButton()

@@ -95,8 +95,8 @@ namespace Britevex {
             }
 
             if (EventSystem.current.currentSelectedGameObject != null) {
-                Transform parent = EventSystem.current.currentSelectedGameObject.transform;
-                if (parent.parent.name == "LeftMenu" || parent.parent.name == "RightMenu" || parent.parent.name == "GPGSMenu") {
+                Transform selected = EventSystem.current.currentSelectedGameObject.transform;
+                if (selected.parent.name == "LeftMenu" || selected.parent.name == "RightMenu" || selected.parent.name == "GPGSMenu") {
                     return;
                 }
             }
@@ -612,8 +612,8 @@ namespace Britevex {
         }
 
         private IEnumerator UpdateAutoTapping() {
-            Buff Buff = G.MainContext.GetBuff();
-            while ((Buff.IsActive == true) && (Buff.IsAutoTap == true)) {
+            Buff buff = G.MainContext.GetBuff();
+            while ((buff.IsActive == true) && (buff.IsAutoTap == true)) {
                 if (!G.MainContext.IsGameStarted) {
                     yield return null;
                     continue;
@@ -643,7 +643,7 @@ namespace Britevex {
                     }
                 }
 
-                yield return new WaitForSeconds(Buff.Data.F1);
+                yield return new WaitForSeconds(buff.Data.F1);
             }
         }
 

@@ -54,9 +54,9 @@ namespace Britevex
 
 		GameObject marketBuildGo;
 		GameObject marketWorkingGo;
-		GameObject dealerGo_;
+		GameObject dealerGo;
 		FarmlandMarketDealerUi marketDealerUi;
-		GameObject _customerGo;
+		GameObject customerGo;
 		FarmlandRegularCustomerUi regularCustomerUi;
 		Button sellEachButton;
 		Text sellEachText;
@@ -165,8 +165,8 @@ namespace Britevex
 
 			marketBuildGo = transform.Find("Market/Build").gameObject;
 			marketWorkingGo = transform.Find("Market/Working").gameObject;
-			dealerGo_ = transform.Find("Market/Working/Dealer").gameObject;
-			_customerGo = transform.Find("Market/Working/Customer").gameObject;
+			dealerGo = transform.Find("Market/Working/Dealer").gameObject;
+			customerGo = transform.Find("Market/Working/Customer").gameObject;
 			sellEachButton = transform.Find("Market/Working/SellEachButton").GetComponent<Button>();
 			sellEachButton.onClick.AddListener(OnClickSellEachButton);
 			sellEachText = sellEachButton.transform.Find("SellText").GetComponent<Text>();
@@ -179,7 +179,7 @@ namespace Britevex
 			marketDealerUi = new FarmlandMarketDealerUi();
 			regularCustomerUi = new FarmlandRegularCustomerUi();
 			marketDealerUi.Create(MarketDealerPrefab);
-			marketDealerUi.SetParent(dealerGo_);
+			marketDealerUi.SetParent(dealerGo);
 			CoinOutSpot = transform.Find("CoinOutSpot");
 			if (G.IsRelease == false)
 			{
@@ -687,9 +687,9 @@ namespace Britevex
 					float newWorkGauge = GameCalculator.CalcProductSecond(farmlandData, farmland.CurrentLevel);
 					workProgressTimeText.Text = StringHelper.TimeSpanToString(
 						new TimeSpan(0, 0, Mathf.Max((int)Mathf.Ceil(newWorkGauge - workData.ProductTimeSpanSecond), 0)));
-					bool isLineFeed = farmland.CurrentLevel == farmlandData.MaxLevel;
-					workProgressFillPatternImage.gameObject.SetActive(isLineFeed);
-					if (isLineFeed)
+					bool isMaxLevel = farmland.CurrentLevel == farmlandData.MaxLevel;
+					workProgressFillPatternImage.gameObject.SetActive(isMaxLevel);
+					if (isMaxLevel)
 					{
 						workProgressBar.value = 1f;
 
@@ -981,7 +981,7 @@ namespace Britevex
 			if (isRegularCustomerAppear)
 			{
 				regularCustomerUi.Create(RegularCustomerPrefab);
-				regularCustomerUi.SetParent(_customerGo);
+				regularCustomerUi.SetParent(customerGo);
 				currentPanel = marketDealerUi.MarketDealerGo;
 				nextPanel = regularCustomerUi.RegularCustomerGo;
 				marketDealerUi.Clear();
@@ -990,7 +990,7 @@ namespace Britevex
 			{
 				// 이름/아바타, 판매가 위치 고정 오류로 새로 만들기
 				marketDealerUi.Create(MarketDealerPrefab);
-				marketDealerUi.SetParent(dealerGo_);
+				marketDealerUi.SetParent(dealerGo);
 				currentPanel = regularCustomerUi.RegularCustomerGo;
 				nextPanel = marketDealerUi.MarketDealerGo;
 				regularCustomerUi.Clear();

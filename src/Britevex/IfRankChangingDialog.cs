@@ -25,11 +25,11 @@ namespace Britevex
             var closeButton = transform.Find("CloseButton").GetComponent<Button>();
             closeButton.onClick.AddListener(OnClickCloseButton);
             
-            var text = transform.Find("ShareButton/GemImage/Text").GetComponent<TextLocalizer>();
-            int _gemCount = 0;
+            var gemText = transform.Find("ShareButton/GemImage/Text").GetComponent<TextLocalizer>();
+            int gemCount = 0;
             GameConst.Data.SNSShareRewardGemCountTable.TryGetValue(SNSShareType.RankOvertake
-                , out _gemCount);
-            text.Text = string.Format("+{0}", _gemCount);
+                , out gemCount);
+            gemText.Text = string.Format("+{0}", gemCount);
 
             shareButton = transform.Find("ShareButton").GetComponent<Button>();
             shareButton.onClick.AddListener(OnClickShareButton);

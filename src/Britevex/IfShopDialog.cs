@@ -214,8 +214,8 @@ namespace Britevex
 							Button buyItemButton = buyItemButtonGo.GetComponent<Button>();
 							buyItemButton.transform.Find("GemImage").gameObject.SetActive(itemData.GemPrice > 0);
 							buyItemButton.transform.Find("MoneyImage").gameObject.SetActive(itemData.MoneyPrice > 0);
-							TextLocalizer text = buyItemButton.transform.Find("Text").GetComponent<TextLocalizer>();
-							text.Text = itemData.GemPrice > 0 ? string.Format("{0:N0}", itemData.GemPrice) : StringHelper.NumberToUnitFormat(itemData.MoneyPrice);
+							TextLocalizer priceText = buyItemButton.transform.Find("Text").GetComponent<TextLocalizer>();
+							priceText.Text = itemData.GemPrice > 0 ? string.Format("{0:N0}", itemData.GemPrice) : StringHelper.NumberToUnitFormat(itemData.MoneyPrice);
 
 							buyItemButton.onClick.AddListener(() =>
 							{

@@ -46,18 +46,18 @@ namespace Britevex
 
 		void OnGePlaySpecialFx(GameEvent arg)
 		{
-			GePlaySpecialFx geScore = arg as GePlaySpecialFx;
+			GePlaySpecialFx ev = arg as GePlaySpecialFx;
 
-			if (geScore.ShowBlind)
+			if (ev.ShowBlind)
 			{
 				StopAllCoroutines();
-				StartCoroutine(PlayBlindShowAndHide(geScore.Duration));
+				StartCoroutine(PlayBlindShowAndHide(ev.Duration));
 			}
 
-			switch (geScore.FxType)
+			switch (ev.FxType)
 			{
 				case SpecialFxType.Jackpot:
-					PlayJackpotFx(geScore.Duration);
+					PlayJackpotFx(ev.Duration);
 
 					G.SoundManager.Play("jackpot");
 					break;

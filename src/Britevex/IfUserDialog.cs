@@ -35,8 +35,8 @@ namespace Britevex
             base.Awake();
 
             {
-                var component = transform.Find("CloseButton").GetComponent<Button>();
-                component.onClick.AddListener(OnClickCloseButton);
+                var closeButton = transform.Find("CloseButton").GetComponent<Button>();
+                closeButton.onClick.AddListener(OnClickCloseButton);
             }
 
             {

@@ -3025,9 +3025,9 @@ namespace Britevex
                     {
                         // ジャックポット判定
                         int buffId = GameConst.Data.GetJackpotBuffIdByMyAsset(GetMyAsset());
-                        float warehouse2 = (float) fixedCustomerWarehouseCount / warehouse.StorageSize;
+                        float warehouseRatio = (float) fixedCustomerWarehouseCount / warehouse.StorageSize;
 
-                        float jackpotPercentStrand = buffId != 0 ? GameConst.Data.JackpotPercentByWarehouse.Calculate(warehouse2) : 0;
+                        float jackpotPercentStrand = buffId != 0 ? GameConst.Data.JackpotPercentByWarehouse.Calculate(warehouseRatio) : 0;
 
                         float stressPercent;
                         bool isJackpot;

@@ -14,7 +14,7 @@ namespace Britevex
 
         private Coroutine updateCoroutine;
 
-        private bool isIssuableBuffTypeCustomer { get { return G.MainContext.GetBuff().IsActive || (G.MainContext.GetAdCustomer().IsAppear && G.MainContext.GetAdCustomer().Data.IsBuff) || (G.MainContext.GetEventCustomer().IsAppear && G.MainContext.GetEventCustomer().Data.IsBuff) || (G.MainContext.GetRefundCustomer().IsAppear && G.MainContext.GetRefundCustomer().Data.IsBuff); } }
+        private bool hasBuffOrBuffCustomer { get { return G.MainContext.GetBuff().IsActive || (G.MainContext.GetAdCustomer().IsAppear && G.MainContext.GetAdCustomer().Data.IsBuff) || (G.MainContext.GetEventCustomer().IsAppear && G.MainContext.GetEventCustomer().Data.IsBuff) || (G.MainContext.GetRefundCustomer().IsAppear && G.MainContext.GetRefundCustomer().Data.IsBuff); } }
 
         private void OnEnable()
         {
@@ -313,12 +313,12 @@ namespace Britevex
                                 {
                                     if (G.MainContext.GetMyAsset() < GameConst.Data.EventCustomerBadEventAppearAsset)
                                     {
-                                        eventCus.DataId = isIssuableBuffTypeCustomer ? CustomerData.Table.PickRandomForNonBuffGoodEventId() : CustomerData.Table.PickRandomForGoodEventId();
+                                        eventCus.DataId = hasBuffOrBuffCustomer ? CustomerData.Table.PickRandomForNonBuffGoodEventId() : CustomerData.Table.PickRandomForGoodEventId();
                                     }
                                     else
                                     {
                                         bool isExistBadEventGuardBuff = G.MainContext.HasBadEventGuardBuff();
-                                        eventCus.DataId = isIssuableBuffTypeCustomer ?
+                                        eventCus.DataId = hasBuffOrBuffCustomer ?
                                             isExistBadEventGuardBuff ? CustomerData.Table.PickRandomForNonBuffGoodEventId() : CustomerData.Table.PickRandomForNonBuffEventId() :
                                             isExistBadEventGuardBuff ? CustomerData.Table.PickRandomForGoodEventId() : CustomerData.Table.PickRandomForEventId();
                                     }
@@ -347,7 +347,7 @@ namespace Britevex
                     {
                         if (!G.MainContext.IsAppearGlobalTypeCustomer() && G.MainContext.IsPossibleGlobalCustomerAppear())
                         {
-                            adCus.DataId = isIssuableBuffTypeCustomer ? CustomerData.Table.PickRandomForNonBuffAdId() : CustomerData.Table.PickRandomForAdId();
+                            adCus.DataId = hasBuffOrBuffCustomer ? CustomerData.Table.PickRandomForNonBuffAdId() : CustomerData.Table.PickRandomForAdId();
                             adCus.IsAppear = true;
                             Action onExit = () => { adCus.IsAppear = false; adCus.AppearNextTime = GameCalculator.CalcAdCustomerAppearNextTime(prevTime); G.MainContext.SetCustomerDisappearTime(); };
                             adCus.OnExit = onExit;

@@ -47,10 +47,10 @@ namespace Britevex
         public StringBag()
         {
             this.dataTable.Clear();
-            StringBag.Entity[] array = GameDataJsonHelper.Load<StringBag.Entity[]>("GameData/StringBag");
-            for (int i = 0; i < array.Length; i++)
+            StringBag.Entity[] entities = GameDataJsonHelper.Load<StringBag.Entity[]>("GameData/StringBag");
+            for (int i = 0; i < entities.Length; i++)
             {
-                StringBag.Entity entity = array[i];
+                StringBag.Entity entity = entities[i];
                 // For duplicate codes the first row in the array wins; later rows with the same
                 // code are skipped, where Add would throw.
                 if (!this.dataTable.ContainsKey(entity.Code))
@@ -144,17 +144,17 @@ namespace Britevex
             // giving Substring(7, 5) = "greet".
             if (!string.IsNullOrEmpty(str) && str.Length > 5)
             {
-                int num = -1;
-                int num2 = str.IndexOf("#sb(");
-                if (num2 > -1)
+                int end = -1;
+                int start = str.IndexOf("#sb(");
+                if (start > -1)
                 {
                     // The ")" is searched from the tag's start onward, so an earlier ")" is
-                    // ignored; if none follows, num stays -1 and the result is empty.
-                    num = str.IndexOf(")", num2);
+                    // ignored; if none follows, end stays -1 and the result is empty.
+                    end = str.IndexOf(")", start);
                 }
-                if (num > -1)
+                if (end > -1)
                 {
-                    return str.Substring(num2 + 4, num - (num2 + 4));
+                    return str.Substring(start + 4, end - (start + 4));
                 }
             }
             return string.Empty;
@@ -179,10 +179,10 @@ namespace Britevex
             // Each argument is turned into text and run through Translate, so an argument may
             // itself be a "#sb(code)" string, while other arguments pass through as their ToString
             // value.
-            string[] args2 = args.Select(a => this.Translate(a.ToString())).ToArray<string>();
-            // The translated text becomes the format, so its placeholders are filled from args2:
+            string[] translatedArgs = args.Select(a => this.Translate(a.ToString())).ToArray<string>();
+            // The translated text becomes the format, so its placeholders are filled from translatedArgs:
             // English "Earn {0}" with argument 5 gives "Earn 5".
-            return string.Format(string.IsNullOrEmpty(code) ? format : this.ApplyValue(format, code, this.GetString(code, G.MainContext.Language)), args2);
+            return string.Format(string.IsNullOrEmpty(code) ? format : this.ApplyValue(format, code, this.GetString(code, G.MainContext.Language)), translatedArgs);
         }
 
         /// <summary>
